@@ -1,0 +1,25 @@
+using System.Windows.Forms;
+
+namespace brabevex.I2cApi.DotNet
+{
+    public class SmbTracerMessageBlockRead : SmbTracerMessageCmdBlock
+    {
+        /// <summary>
+        /// The byte list is cloned so the copy and the source hold separate lists.
+        /// </summary>
+        public override object Clone()
+        {
+            SmbTracerMessageBlockRead obj = (new SmbTracerMessageBlockRead());
+            obj.command = this.command;
+            // Throws if command_name or data is null.
+            obj.command_name = (this.command_name.Clone() as string);
+            obj.pec = this.pec;
+            obj.data = ((ArrayListByte)(this.data.Clone()));
+            return obj;
+        }
+        public override SmbTracerMessage.MessageType get_Type()
+        {
+            return SmbTracerMessage.MessageType.BLOCK_READ;
+        }
+    }
+}
