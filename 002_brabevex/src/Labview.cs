@@ -337,6 +337,24 @@ namespace brabevex {
 
 
             /// <summary>
+            /// Hands the task to the worker thread and waits until it is done; an error of the
+            /// worker is raised again here, on the caller's thread.
+            /// </summary>
+            private void ExecuteTask(Object task) {
+                if (this.m_thread == null) {
+                    throw new LabviewException("The Labview interface has been closed.");
+                }
+
+                this.m_task = task;
+                this.m_event_request.Set();
+                this.m_event_finished.WaitOne();
+
+                if (this.m_exception != null) {
+                    throw this.m_exception;
+                }
+            }
+
+            /// <summary>
             /// This is the thread function. Whenever work shall be done, they signal
             /// a work request event and put the request in m_task; the thread then processes
             /// the request. Once it is finished they signale a work finished event.
@@ -425,7 +443,7 @@ namespace brabevex {
                             }
                         }
 
-                    } catch (Exception e) {
+                    } catch (System.Exception e) {
                         // Only the message is kept; the original exception type and stack trace
                         // are lost when the error is wrapped.
                         this.m_exception = new LabviewException(e.Message);

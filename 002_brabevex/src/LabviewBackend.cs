@@ -67,7 +67,7 @@ namespace brabevex {
                         break;
                 }
 
-                hi.board_type = board_type;
+                hi.board_type = (brabevex.I2cApi.DotNet.BoardType)board_type;
                 hi.serial_number = serial_number;
 
                 this.m_board.Open(hi);
@@ -82,6 +82,10 @@ namespace brabevex {
             /// <summary>
             /// Safe to call repeatedly; after the first call m_board is null and nothing is done.
             /// </summary>
+            private string GetMasterBitrates() {
+                throw new NotImplementedException();
+            }
+
             public void Close() {
                 if (this.m_board != null) {
                     this.m_board.Close();

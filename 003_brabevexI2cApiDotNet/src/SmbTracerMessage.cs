@@ -2,45 +2,38 @@ namespace brabevex.I2cApi.DotNet
 {
 	#region Smb-Tracer messages
 
-	/// <summary>
-	/// Frame messages come from frame mode and bit messages from bit mode; the last three report
-	/// bus events rather than data.
-	/// </summary>
-	public enum TracerMessageType
+	//----------------------------------------------------------------------
+	// @class SmbTracerMessage
+	//----------------------------------------------------------------------
+	public abstract class SmbTracerMessage
 	{
-		MSG_FRAME_START = 0,
-		MSG_FRAME_STOP,
-		MSG_FRAME_DATA,
+		public enum MessageType
+		{
+			QUICK_COMMAND,
+			SEND_BYTE,
+			RECEIVE_BYTE,
+			WRITE_BYTE,
+			READ_BYTE,
+			WRITE_WORD,
+			READ_WORD,
+			PROCESS_CALL,
+			BLOCK_WRITE,
+			BLOCK_READ,
+			BLOCK_WRITE_READ_PROCESS_CALL
+		}
 
-		MSG_BIT_START,
-		MSG_BIT_STOP,
-		MSG_BIT_DATA,
+		/// <summary>
+		/// Whether the transfer carried a packet error code.
+		/// </summary>
+		public bool pec;
+		/// <summary>
+		/// The direction bit of a quick command: true for a write.
+		/// </summary>
+		public bool tx_direction;
 
-		// I2C specific message:
-		MSG_I2C_PROTOCOL_ERROR,
+		public abstract object Clone();
 
-		MSG_DATA_LOST,
-		MSG_SMB_POWER_ON,
-		MSG_SMB_POWER_OFF
-	}
-
-	/// <summary>
-	/// NONE means no acknowledge bit was recorded for the byte.
-	/// </summary>
-	public enum TracerMessageDataConfirmation
-	{
-		DATA_CONFIRMATION_NONE = 0,
-		DATA_CONFIRMATION_ACK,
-		DATA_CONFIRMATION_NACK
-	}
-
-	/// <summary>
-	/// Selects whether the tracer records whole frames or single bits.
-	/// </summary>
-	public enum TraceMode
-	{
-		MODE_FRAME = 0,
-		MODE_BIT,
+		public abstract MessageType get_Type();
 	}
 
 	//----------------------------------------------------------------------
@@ -258,6 +251,9 @@ namespace brabevex.I2cApi.DotNet
 	//----------------------------------------------------------------------
 	public sealed class SmbTracerMessageProcessCall : SmbTracerMessageCmd
 	{
+		public ushort data_word;
+		public ushort result_word;
+
 		public override object Clone()
 		{
 			SmbTracerMessageProcessCall r = new SmbTracerMessageProcessCall();
@@ -333,6 +329,9 @@ namespace brabevex.I2cApi.DotNet
 	//----------------------------------------------------------------------
 	public sealed class SmbTracerMessageBlockWriteRead : SmbTracerMessageCmd
 	{
+		public ArrayListByte data;
+		public ArrayListByte data_result;
+
 		public override object Clone()
 		{
 			SmbTracerMessageBlockWriteRead r = new SmbTracerMessageBlockWriteRead();

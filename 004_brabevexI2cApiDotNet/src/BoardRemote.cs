@@ -127,6 +127,10 @@ public sealed partial class BoardRemote {
 			board_tmp.Dispose();
 	}
 
+	private Board CreateBoard(string ip_address, ushort ip_port, string dns_name) {
+		throw new NotImplementedException();
+	}
+
 	private void CheckLocalhostEntry(Scheduler scheduler) {
 		// The local entry never keeps a password or a custom port; both are reset to the defaults.
 		if (string.Compare(scheduler.remote_address, "127.0.0.1") == 0) {

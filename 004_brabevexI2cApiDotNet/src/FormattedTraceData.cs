@@ -3,7 +3,7 @@ namespace brabevex.I2cApi.DotNet
 	/// <summary>
 	/// FormattedTraceData provides text representations of trace/scope data.
 	/// </summary>
-	public sealed class FormattedTraceData
+	public sealed partial class FormattedTraceData
 	{
 		/// <summary>
 		/// The constructor.
@@ -233,9 +233,19 @@ namespace brabevex.I2cApi.DotNet
 			return new ParsedTimestamp(diff, m_hwinfo.timestamp_timebase).ToString();
 		}
 
+		public string GetI2cAddress(int index)
+		{
+			throw new System.NotImplementedException();
+		}
+
+		public string GetData(int index)
+		{
+			throw new System.NotImplementedException();
+		}
+
 		// data members
 
 		private ParsedTracerMessageList	m_msgs;
 		private HardwareInfo			m_hwinfo;
-	}
+}
 }

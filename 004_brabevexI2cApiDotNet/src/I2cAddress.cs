@@ -39,6 +39,16 @@ public sealed partial class I2cAddress : SerializationBinder, ICloneable, ISeria
 	}
 
 	/// <summary>
+	/// Sets address and width; a 7-bit address runs up to 0x7F, a 10-bit one up to 0x3FF.
+	/// </summary>
+	internal void SetAddress(ushort address, bool ten_bit_address) {
+		if (address > (ten_bit_address ? 0x3FF : 0x7F))
+			throw new ArgumentOutOfRangeException("address");
+		m_address = address;
+		m_ten_bit_address = ten_bit_address;
+	}
+
+	/// <summary>
 	/// Clone the I2C address instance.
 	/// </summary>
 	public Object Clone() {

@@ -572,6 +572,11 @@ namespace brabevex.I2cApi.DotNet
       }
     }
 
+    private ArrayList GetIrdFilesBackend(string dir, ArrayList errors)
+    {
+      throw new NotImplementedException();
+    }
+
     internal IrdDevice GetIrdDevice(I2cAddress addr)
     {
       IrdDevice ic_def;

@@ -121,6 +121,11 @@ namespace brabevex.I2cApi.DotNet
       return ic_def;
     }
     
+    private IrdDevice ReadBackend(string filename, byte[] crypt_key)
+    {
+      throw new NotImplementedException();
+    }
+
     // converting string representation of 0x with base 16
     // or base 10 to uint32
     private uint Str2UInt32(string str)

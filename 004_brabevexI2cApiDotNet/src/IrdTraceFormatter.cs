@@ -539,6 +539,26 @@ namespace brabevex.I2cApi.DotNet
 			}
 		}
 		// -----------------------------------------------------------------------
+		private string GetDataOfRawSubMsg_AsciiStyle(ParsedTraceData sub_msg)
+		{
+			throw new NotImplementedException();
+		}
+		// -----------------------------------------------------------------------
+		private string GetDataOfRawSubMsg_EscapeStyle(ParsedTraceData sub_msg)
+		{
+			throw new NotImplementedException();
+		}
+		// -----------------------------------------------------------------------
+		private void GetI2cAddressOfRawSubMsg(ParsedTraceData sub_msg, RawSubMessage result)
+		{
+			throw new NotImplementedException();
+		}
+		// -----------------------------------------------------------------------
+		private ValueMessage GetValueMsgBackend(IrdTraceValueData data)
+		{
+			throw new NotImplementedException();
+		}
+		// -----------------------------------------------------------------------
 		private string GetDataOfRawSubMsg(ParsedTraceData sub_msg)
 		{
 			switch (m_raw_data_format)

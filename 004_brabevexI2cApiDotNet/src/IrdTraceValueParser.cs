@@ -555,6 +555,31 @@ namespace brabevex.I2cApi.DotNet
 		/// 
 		/// The content will be decoded as it's i2c.ird file describes it.
 		/// </summary>
+		private object InvolvedRegister(uint reg, uint start_byte, uint start_bit, uint end_byte, uint end_bit)
+		{
+			throw new NotImplementedException();
+		}
+
+		private IrdTraceValueDataBase InterpretRegistersAsUInt32Result(Sources srcs)
+		{
+			throw new NotImplementedException();
+		}
+
+		private IrdTraceValueDataBase InterpretRegistersAsStringResult(Sources srcs)
+		{
+			throw new NotImplementedException();
+		}
+
+		private IrdTraceValueDataBase InterpretRegistersAsArrayResult(Sources srcs)
+		{
+			throw new NotImplementedException();
+		}
+
+		private IrdTraceValueDataBase InterpretRegistersAsAsciiResult(Sources srcs)
+		{
+			throw new NotImplementedException();
+		}
+
 		private sealed class Sources
 		{
 			public IrdDevice.Value value = null;

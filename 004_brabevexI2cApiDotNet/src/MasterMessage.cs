@@ -73,6 +73,11 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public sealed partial class MasterMessageTx : MasterMessage
 	{
+		public MasterMessageTx(I2cAddress i2c_address, ArrayListByte data)
+			: base(i2c_address, data)
+		{
+		}
+
 		public override object Clone()
 		{
 			MasterMessageTx msg = new MasterMessageTx(Address, Data);
@@ -99,6 +104,12 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public sealed partial class MasterMessageRx : MasterMessage
 	{
+		public MasterMessageRx(I2cAddress i2c_address, uint number_bytes)
+			: base(i2c_address)
+		{
+			m_number_bytes = number_bytes;
+		}
+
 		/// <summary>
 		/// The clone gets its data by copying the received bytes one at a time.
 		/// </summary>

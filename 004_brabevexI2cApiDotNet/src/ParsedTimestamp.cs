@@ -96,6 +96,16 @@ public sealed class ParsedTimestamp : ICloneable {
 	}
 
 	/// <summary>
+	/// Returns the span in seconds: the whole seconds, then milli-, micro- and nano-seconds with
+	/// three digits each. For example, 1.5 s gives 1.500000000.
+	/// </summary>
+	public override string ToString() {
+		ulong seconds = ((ulong)m_days*24 + m_hours)*3600 + (ulong)m_minutes*60 + m_seconds;
+		return seconds.ToString() + "." + m_milliseconds.ToString("D3")
+			+ m_microseconds.ToString("D3") + m_nanoseconds.ToString("D3");
+	}
+
+	/// <summary>
 	/// Sets or returns the number of days in the timestamp.
 	/// </summary>
 	public uint Days {

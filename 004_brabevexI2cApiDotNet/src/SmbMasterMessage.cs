@@ -41,6 +41,10 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public sealed partial class SmbMasterMessageQuickCommand : SmbMasterMessage
 	{
+		public SmbMasterMessageQuickCommand()
+			: base(new I2cAddress())
+		{}
+
 		public bool TxDirection
 		{
 			get
@@ -72,6 +76,10 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public sealed partial class SmbMasterMessageSendByte : SmbMasterMessage
 	{
+		public SmbMasterMessageSendByte()
+			: base(new I2cAddress())
+		{}
+
 		public byte Data
 		{
 			get
@@ -114,6 +122,10 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public sealed partial class SmbMasterMessageReceiveByte : SmbMasterMessage
 	{
+		public SmbMasterMessageReceiveByte()
+			: base(new I2cAddress())
+		{}
+
 		public byte Data
 		{
 			get
@@ -156,6 +168,13 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public abstract partial class SmbMasterMessageCmd : SmbMasterMessage
 	{
+		protected SmbMasterMessageCmd(I2cAddress i2c_address, byte cmd, bool with_pec)
+			: base(i2c_address)
+		{
+			m_cmd = cmd;
+			m_with_pec = with_pec;
+		}
+
 		public byte Command
 		{
 			get
@@ -188,6 +207,12 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public abstract partial class SmbMasterMessageCmdByte : SmbMasterMessageCmd
 	{
+		protected SmbMasterMessageCmdByte(I2cAddress i2c_address, byte cmd, byte data, bool with_pec)
+			: base(i2c_address, cmd, with_pec)
+		{
+			m_data = data;
+		}
+
 		public byte Data
 		{
 			get
@@ -257,6 +282,12 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public abstract partial class SmbMasterMessageCmdWord : SmbMasterMessageCmd
 	{
+		protected SmbMasterMessageCmdWord(I2cAddress i2c_address, byte cmd, ushort data, bool with_pec)
+			: base(i2c_address, cmd, with_pec)
+		{
+			m_data = data;
+		}
+
 		public ushort Data
 		{
 			get
@@ -323,6 +354,10 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public sealed partial class SmbMasterMessageCmdProcessCall : SmbMasterMessageCmd
 	{
+		public SmbMasterMessageCmdProcessCall()
+			: base(new I2cAddress(), 0, false)
+		{}
+
 		/////////////////////////////////////////////////
 		// Class Public Properties
 		////////////////////////////////////////////////////////////
@@ -374,6 +409,15 @@ namespace brabevex.I2cApi.DotNet
 	////////////////////////////////////////////////////////////
 	public abstract partial class SmbMasterMessageCmdBlock : SmbMasterMessageCmd
 	{
+		/// <summary>
+		/// Copies the caller's list, so later changes by the caller do not affect the message.
+		/// </summary>
+		protected SmbMasterMessageCmdBlock(I2cAddress i2c_address, byte cmd, ArrayListByte data, bool with_pec)
+			: base(i2c_address, cmd, with_pec)
+		{
+			m_data = (ArrayListByte)data.Clone();
+		}
+
 		/////////////////////////////////////////////////
 		// Class Public Properties
 		////////////////////////////////////////////////////////////

@@ -7,6 +7,13 @@ namespace brabevex.I2cApi.DotNet
     private ArrayListByte m_data_tx;
     private ArrayListByte m_data_rx;
 
+    public SmbMasterMessageBlockWriteRead()
+        : base(new I2cAddress(), 0, false)
+    {
+      m_data_tx = new ArrayListByte();
+      m_data_rx = new ArrayListByte();
+    }
+
     /// <summary>
     /// Copies both the transmit and receive lists element by element, so the clone shares no buffer
     /// with the original.

@@ -248,6 +248,51 @@ namespace brabevex.I2cApi.DotNet
 			return parsed_error;
 		}
 
+		private void FindCombinedStartIndex()
+		{
+			throw new NotImplementedException();
+		}
+
+		private void ParseStart(ParsedTraceData parsed_data)
+		{
+			throw new NotImplementedException();
+		}
+
+		private void ParseStop(ParsedTraceData parsed_data)
+		{
+			throw new NotImplementedException();
+		}
+
+		private void ParseDirection(ParsedTraceData parsed_data)
+		{
+			throw new NotImplementedException();
+		}
+
+		private void ParseAddress(ParsedTraceData parsed_data)
+		{
+			throw new NotImplementedException();
+		}
+
+		private void ParseStartTimestamps(ParsedTraceDataBase parsed_data)
+		{
+			throw new NotImplementedException();
+		}
+
+		private void ParseStopTimestamps(ParsedTraceDataBase parsed_data)
+		{
+			throw new NotImplementedException();
+		}
+
+		private void ParseData(ParsedTraceData parsed_data)
+		{
+			throw new NotImplementedException();
+		}
+
+		private void ParseSpeed(ParsedTraceData parsed_data)
+		{
+			throw new NotImplementedException();
+		}
+
 		// data members
 
 		private TracerMessageList	m_msgs;

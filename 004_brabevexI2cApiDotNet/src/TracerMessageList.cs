@@ -3,6 +3,7 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using brabevex.I2cApi.Cpp;
+using STracerMessageType = brabevex.I2cApi.Cpp.STracerMessage_Type;
 
 namespace brabevex.I2cApi.DotNet
 {
@@ -68,6 +69,21 @@ namespace brabevex.I2cApi.DotNet
       public int Count
       {
         get { return (int)m_data->size; }
+      }
+
+      public void Add(int value)
+      {
+        Module.IntDequePushBack(m_data, value);
+      }
+
+      public void RemoveFront()
+      {
+        Module.IntDequePopFront(m_data);
+      }
+
+      public void InsertFront(int value)
+      {
+        Module.IntDequePushFront(m_data, value);
       }
 
       /// <summary>
@@ -440,6 +456,42 @@ namespace brabevex.I2cApi.DotNet
     private int GetCountBackend()
     {
       return (int)m_add_next_element_index - (int)m_number_of_removed_elements;
+    }
+
+    public TracerMessageList()
+    {
+      throw new NotImplementedException();
+    }
+
+    public void Dispose()
+    {
+      throw new NotImplementedException();
+    }
+
+    [IndexerName("IndexByTimestamp")]
+    internal TracerMessage this[int index]
+    {
+      get { return get_Item(index); }
+    }
+
+    private void RemoveBackend(int count)
+    {
+      throw new NotImplementedException();
+    }
+
+    private void ClearMemoryCache()
+    {
+      throw new NotImplementedException();
+    }
+
+    private TracerMessage ReturnItem(uint block_number, uint subblock_number, uint element_number)
+    {
+      throw new NotImplementedException();
+    }
+
+    private void ReadSubBlock(uint block_number, uint subblock_number)
+    {
+      throw new NotImplementedException();
     }
 
     ~TracerMessageList()

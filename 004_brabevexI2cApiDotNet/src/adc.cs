@@ -9,7 +9,7 @@ using brabevex.I2cApi.Cpp;
 /// <see cref="Board.Adc">Board().Adc</see>.
 /// </summary>
 /// <threading_model name="api"/>
-public sealed class Adc {
+public sealed partial class Adc {
 	/// <summary>
 	/// Handlers for this type of the event must have this C# delegate.
 	/// </summary>
@@ -33,6 +33,80 @@ public sealed class Adc {
 	private unsafe SAdcData* m_adc_data_unmanaged;
 	private unsafe ConvertSamplingCompletion* m_convert_sampling_completion;
 	private unsafe ConvertTransmissionCompletion* m_convert_transmission_completion;
+
+	public int SamplingRate {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public int PreTrigger {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public bool UseStartAsTrigger {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public bool UseStopAsTrigger {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public bool UseAckAsTrigger {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public bool UseNackAsTrigger {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public bool UseErrorAsTrigger {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public bool UseTestpin1AsTrigger {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public bool UseTestpin2AsTrigger {
+		set {
+			throw new NotImplementedException();
+		}
+	}
+
+	public void Start() {
+		throw new NotImplementedException();
+	}
+
+	public bool SamplingCompleted {
+		get {
+			throw new NotImplementedException();
+		}
+	}
+
+	public void TransferData(AdcData adc_data) {
+		throw new NotImplementedException();
+	}
+
+	public bool TransmissionCompleted {
+		get {
+			throw new NotImplementedException();
+		}
+	}
 
 	/// <summary>
 	/// Reads the event into a local first, so a handler removed by another thread between the null

@@ -159,3 +159,38 @@ public class ExceptionIrdLicense : Exception {
 	}
 }
 }
+
+namespace brabevex.I2cApi.DotNet {
+/// <summary>
+/// Represents the error that occurs while using a 10-bit address with the SMBus.
+/// </summary>
+public class ExceptionSmbI2cAddress : Exception {
+	public ExceptionSmbI2cAddress() : base("The SMBus supports 7-bit I2C addresses only.") {
+	}
+}
+
+/// <summary>
+/// Represents the error that occurs during the execution of <see cref="IrdMap"/> methods.
+/// </summary>
+public class ExceptionIrdMap : Exception {
+	public ExceptionIrdMap(string description) : base(description) {
+	}
+}
+
+/// <summary>
+/// Represents the error that occurs when an IRD device refers to a register, type or value that
+/// it does not describe.
+/// </summary>
+public class ExceptionIrdDeviceVerification : Exception {
+	public ExceptionIrdDeviceVerification(string description) : base(description) {
+	}
+}
+
+/// <summary>
+/// Represents the error that occurs while setting a bitrate the board does not support.
+/// </summary>
+public class ExceptionMasterInvalidBitrate : ExceptionMaster {
+	public ExceptionMasterInvalidBitrate() : base("The board does not support this bitrate.") {
+	}
+}
+}

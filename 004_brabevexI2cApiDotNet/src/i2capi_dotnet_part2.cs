@@ -155,7 +155,7 @@ namespace brabevex.I2cApi.DotNet
       for (i = 0; i < triacer_data_lst.Count; i++)
       {
         ptd = triacer_data_lst[i] as ParsedTraceData;
-        if (ptd != null && ptd.i2c_address_status != ParsedTraceData.I2cAddressStatus.NONE &&
+        if (ptd != null && ptd.i2c_address_status != ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NOT_AVAILABLE &&
             m_ird_map.Contains(ptd.i2c_address))
         {
           ird_device = m_ird_map.GetIrdDevice(ptd.i2c_address);
@@ -218,6 +218,21 @@ namespace brabevex.I2cApi.DotNet
     /// (--) he access register to one of the IrdDevice.Register format
     /// (--) It then return to the I2C Server the 'now formated' IRD register access.
     /// </summary>
+    public IrdTraceRegisterDataContainer Parse(int combined_msg_index)
+    {
+      throw new NotImplementedException();
+    }
+
+    private void ParseTxSubmessage(ParsedTraceData ptd, ArrayList result)
+    {
+      throw new NotImplementedException();
+    }
+
+    private void ParseRxSubmessage(ParsedTraceData ptd, ArrayList result, int combined_msg_index)
+    {
+      throw new NotImplementedException();
+    }
+
     private IrdTraceRegisterDataContainer ParseBackend(int combined_msg_index)
     {
       ArrayList triacer_data_lst;
@@ -364,8 +379,7 @@ namespace brabevex.I2cApi.DotNet
         //
         switch (result.reg_ird.format)
         {
-          case IrdDevice.RegisterFormat.FORMAT_BIT_FIELD:
-          case IrdDevice.RegisterFormat.FORMAT_BYTE:
+          case IrdDevice.Register.Format.BYTE:
             {
               // Bytes that were not acknowledged are still copied but flagged through data_ok.
               // Only bytes missing entirely raise ERROR_DATA_INCOMPLETE, through the catch below.
@@ -378,7 +392,7 @@ namespace brabevex.I2cApi.DotNet
               (*current_msg_data_pos)++;
               break;
             }
-          case IrdDevice.RegisterFormat.FORMAT_WORD:
+          case IrdDevice.Register.Format.WORD:
             {
               // A word needs positions pos and pos+1 to be acknowledged. For example, with pos 2
               // and 3 acknowledged bytes, 2+1 >= 3 marks it not ok.
@@ -395,7 +409,7 @@ namespace brabevex.I2cApi.DotNet
 
               break;
             }
-          case IrdDevice.RegisterFormat.FORMAT_DWORD:
+          case IrdDevice.Register.Format.DWORD:
             {
               if (((*current_msg_data_pos) + 3) >= msg.NumberOfAckDataBytes)
               {
@@ -523,7 +537,7 @@ namespace brabevex.I2cApi.DotNet
 
       // After the shape matches, a bad address or a device with no description is reported as an
       // error rather than falling through.
-      if (ptd.i2c_address_status == ParsedTraceData.I2cAddressStatus.NONE)
+      if (ptd.i2c_address_status == ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NOT_AVAILABLE)
       {
         throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_I2C_ADDRESS, null);
       }
