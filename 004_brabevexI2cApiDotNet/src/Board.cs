@@ -102,6 +102,12 @@ public sealed class Master {
 /// Represents the tracer of a board, which records the messages on the bus.
 /// </summary>
 public sealed class Tracer {
+	private Board m_board;
+
+	internal Tracer(Board board) {
+		m_board = board;
+	}
+
 	public bool Enabled {
 		get {
 			throw new NotImplementedException();

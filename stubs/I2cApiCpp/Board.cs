@@ -4,8 +4,24 @@ using System;
 
 namespace brabevex.I2cApi.Cpp
 {
-  public sealed class CBoard
+  public sealed unsafe class CBoard
   {
+    /// <summary>
+    /// While true, every bus transfer is recorded as native tracer messages.
+    /// </summary>
+    public bool TracerEnabled
+    {
+      get { throw new NotImplementedException(); }
+      set { throw new NotImplementedException(); }
+    }
+
+    /// <summary>
+    /// Hands over the tracer messages recorded since the last call, oldest first.
+    /// </summary>
+    public STracerMessage[] TracerReceive()
+    {
+      throw new NotImplementedException();
+    }
   }
 
   public sealed class CSmbMaster
