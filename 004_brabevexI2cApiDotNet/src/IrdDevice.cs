@@ -88,6 +88,16 @@ namespace brabevex.I2cApi.DotNet
       public ArrayList sources = new ArrayList();
     }
 
+    /// <summary>
+    /// Header: I2cAddress objects and I2cAddressRange objects the device answers at.
+    /// </summary>
+    public ArrayList    i2c_addresses = new ArrayList();
+    public ArrayList    i2c_address_ranges = new ArrayList();
+    public string       manufacturer;
+    public string       name;
+    public string       description;
+    public string       device_type;
+
     public int          sub_addr_width;
     public ByteOrdering sub_addr_byte_ordering;
     public bool         auto_increment;
@@ -106,21 +116,63 @@ namespace brabevex.I2cApi.DotNet
     public ArrayList values = new ArrayList();
 
     /// <summary>
+    /// Name under which the IRD files refer to the built-in integer type.
+    /// </summary>
+    public const string TYPE_INT_NAME = "int";
+
+    public IrdDevice()
+    {
+      // The integer type is built in: the IRD files use it without describing it.
+      TypeInt type_int = new TypeInt();
+      type_int.id = TYPE_INT_NAME;
+      types.Add(type_int.id, type_int);
+    }
+
+    /// <summary>
     /// The values that have a source in the given register.
     /// </summary>
     public ArrayList GetValuesByRegister(string reg_id)
     {
-      throw new NotImplementedException();
+      ArrayList result = new ArrayList();
+
+      for(int i = 0; i < values.Count; i++)
+      {
+        Value val = values[i] as Value;
+
+        for(int j = 0; j < val.sources.Count; j++)
+          if(string.Compare((val.sources[j] as Value.Source).reg, reg_id) == 0)
+          {
+            result.Add(val);
+            break;
+          }
+      }
+
+      return result;
     }
 
+    /// <summary>
+    /// The register of format quick_cmd, or null if the device has none.
+    /// </summary>
     public Register GetQuickCommandRegister()
     {
-      throw new NotImplementedException();
+      return GetRegisterByFormat(Register.Format.QUICK_CMD);
     }
 
+    /// <summary>
+    /// The register of format send_receive_byte, or null if the device has none.
+    /// </summary>
     public Register GetSendReceiveByteRegister()
     {
-      throw new NotImplementedException();
+      return GetRegisterByFormat(Register.Format.SEND_RECV_BYTE);
+    }
+
+    private Register GetRegisterByFormat(Register.Format format)
+    {
+      foreach(Register reg in registers.Values)
+        if(reg.format == format)
+          return reg;
+
+      return null;
     }
   }
 
@@ -131,7 +183,32 @@ namespace brabevex.I2cApi.DotNet
   {
     public void Verify(IrdDevice ird_device)
     {
-      throw new NotImplementedException();
+      foreach(IrdDevice.Type type in ird_device.types.Values)
+      {
+        IrdDevice.TypeString type_string = type as IrdDevice.TypeString;
+
+        if(type_string != null && !(ird_device.types[type_string.allowed_ascii] is IrdDevice.TypeAscii))
+          throw new ExceptionIrdDeviceVerification("The string type \"" + type_string.id
+            + "\" refers to the character map \"" + type_string.allowed_ascii + "\", which is not an ascii type of this device.");
+      }
+
+      for(int i = 0; i < ird_device.values.Count; i++)
+      {
+        IrdDevice.Value val = ird_device.values[i] as IrdDevice.Value;
+
+        if(!ird_device.types.Contains(val.type_name))
+          throw new ExceptionIrdDeviceVerification("The value \"" + val.name + "\" refers to the type \""
+            + val.type_name + "\", which this device does not describe.");
+
+        for(int j = 0; j < val.sources.Count; j++)
+        {
+          IrdDevice.Value.Source source = val.sources[j] as IrdDevice.Value.Source;
+
+          if(!ird_device.registers.Contains(source.reg))
+            throw new ExceptionIrdDeviceVerification("The value \"" + val.name + "\" refers to the register \""
+              + source.reg + "\", which this device does not describe.");
+        }
+      }
     }
   }
 }

@@ -574,7 +574,36 @@ namespace brabevex.I2cApi.DotNet
 
     private ArrayList GetIrdFilesBackend(string dir, ArrayList errors)
     {
-      throw new NotImplementedException();
+      ArrayList ird_list = new ArrayList();
+      IrdReader reader   = new IrdReader();
+      string[]  files    = Directory.GetFiles(dir, "*.ird");
+
+      for(int k = 0; k < files.Length; k++)
+      {
+        IrdDevice ic_def;
+
+        try { ic_def = reader.ReadHeader(files[k], m_ck); }
+        catch(ExceptionIrdReader e)
+        {
+          if(errors != null)
+            errors.Add(e.Message);
+          continue;
+        }
+
+        Device dev = new Device();
+        dev.ird_file      = files[k];
+        dev.i2c_addresses = (ArrayList)ic_def.i2c_addresses.Clone();
+        for(int i = 0; i < ic_def.i2c_address_ranges.Count; i++)
+          dev.i2c_addresses.AddRange((ic_def.i2c_address_ranges[i] as I2cAddressRange).I2cAdddressesAsArray);
+        dev.manufacturer  = ic_def.manufacturer;
+        dev.name          = ic_def.name;
+        dev.description   = ic_def.description;
+        dev.device_type   = ic_def.device_type;
+
+        ird_list.Add(dev);
+      }
+
+      return ird_list;
     }
 
     internal IrdDevice GetIrdDevice(I2cAddress addr)
@@ -599,7 +628,7 @@ namespace brabevex.I2cApi.DotNet
     // This function returns the filename itself if an error occured.
     private string RemovePath(string filename)
     {
-      int k = filename.LastIndexOf("\\");
+      int k = filename.LastIndexOfAny(new char[] { '\\', '/' });
       
       if(k == -1)
         return filename;

@@ -76,7 +76,7 @@ namespace brabevex.I2cApi.DotNet
         ExceptionIrdReader new_e = new ExceptionIrdReader(e.Message);
         throw new_e;
       }
-      catch(Exception e)
+      catch(System.Exception e)
       {
         throw CreateStandardException(e.Message);
       }
@@ -113,7 +113,7 @@ namespace brabevex.I2cApi.DotNet
         ExceptionIrdReader new_e = new ExceptionIrdReader(e.Message);
         throw new_e;
       }
-      catch(Exception e)
+      catch(System.Exception e)
       {
         throw CreateStandardException(e.Message);
       }
@@ -123,7 +123,94 @@ namespace brabevex.I2cApi.DotNet
     
     private IrdDevice ReadBackend(string filename, byte[] crypt_key)
     {
-      throw new NotImplementedException();
+      IrdDevice       ic_def   = new IrdDevice();
+      IrdDevice.Value val      = null;
+      IrdResolver     resolver = new IrdResolver();
+
+      m_xml_reader = null;
+      XmlTextReader xml_text_reader = CreateXmlTextReader(filename, crypt_key);
+
+      try
+      {
+        // validating against ird.dtd, which IrdResolver serves from the resources
+        xml_text_reader.XmlResolver = resolver;
+        m_xml_reader = new XmlValidatingReader(xml_text_reader);
+        m_xml_reader.ValidationType = ValidationType.DTD;
+        m_xml_reader.XmlResolver = resolver;
+
+        while(m_xml_reader.Read())
+        {
+          if(m_xml_reader.NodeType == XmlNodeType.EndElement)
+          {
+            if(m_header_only && string.Compare(m_xml_reader.Name, "header") == 0)
+              break;
+
+            continue;
+          }
+
+          if(m_xml_reader.NodeType != XmlNodeType.Element)
+            continue;
+
+          switch(m_xml_reader.Name)
+          {
+            case "manufacturer":      ic_def.manufacturer = m_xml_reader.ReadString();           break;
+            case "name":              ic_def.name         = m_xml_reader.ReadString();           break;
+            case "description":       ic_def.description  = m_xml_reader.ReadString();           break;
+            case "device_type":       ic_def.device_type  = m_xml_reader.ReadString();           break;
+            case "i2c_address":       ic_def.i2c_addresses.Add(ParseI2cAddress());               break;
+            case "i2c_address_range": ic_def.i2c_address_ranges.Add(ParseI2cAddressRange());     break;
+            case "bus_type":          ParseBusType(ic_def);                                      break;
+            case "sub_addr":          ParseSubAddr(ic_def);                                      break;
+            case "sub_addr_auto_inc": ParseSubAddrAutoInc(ic_def);                               break;
+            case "busy_signal":       ParseBusySignal(ic_def);                                   break;
+            case "register":
+            {
+              IrdDevice.Register register = ParseRegister();
+              ic_def.registers.Add(register.id, register);
+              break;
+            }
+            case "ascii":
+            {
+              IrdDevice.Type type = ParseTypeAscii();
+              ic_def.types.Add(type.id, type);
+              break;
+            }
+            case "string":
+            {
+              IrdDevice.Type type = ParseTypeString();
+              ic_def.types.Add(type.id, type);
+              break;
+            }
+            case "array":
+            {
+              IrdDevice.Type type = ParseTypeArray();
+              ic_def.types.Add(type.id, type);
+              break;
+            }
+            case "value":             val = ParseValue(); ic_def.values.Add(val);                break;
+            case "type":              ParseValueType(val);                                       break;
+            case "source":            val.sources.Add(ParseValueSource());                       break;
+          }
+        }
+      }
+      catch(ExceptionIrdReader)
+      {
+        throw;
+      }
+      catch(System.Exception e)
+      {
+        // translated here, while m_xml_reader still knows the line
+        throw CreateStandardException(e.Message);
+      }
+      finally
+      {
+        xml_text_reader.Close();
+
+        if(m_raw_fs != null)
+          m_raw_fs.Close();
+      }
+
+      return ic_def;
     }
 
     // converting string representation of 0x with base 16
@@ -607,6 +694,30 @@ namespace brabevex.I2cApi.DotNet
         val.signed_value = true;
       else
         val.signed_value = false;
+    }
+
+    // function parsing one line/element, creating object of type IrdDevice.Value.Source
+    private IrdDevice.Value.Source ParseValueSource()
+    {
+      IrdDevice.Value.Source source = new IrdDevice.Value.Source();
+      string[] names = { "reg", "start_byte", "start_bit", "stop_byte", "stop_bit" };
+      string[] attr  = new string[names.Length];
+
+      for(int k = 0; k < names.Length; k++)
+      {
+        attr[k] = m_xml_reader.GetAttribute(names[k]);
+
+        if(attr[k] == null)
+          throw CreateMissingAttributeException(names[k]);
+      }
+
+      source.reg        = attr[0];
+      source.start_byte = Str2UInt32(attr[1]);
+      source.start_bit  = Str2UInt32(attr[2]);
+      source.stop_byte  = Str2UInt32(attr[3]);
+      source.stop_bit   = Str2UInt32(attr[4]);
+
+      return source;
     }
 
     private XmlTextReader CreateXmlTextReader(string filename, byte[] crypt_key)
