@@ -68,6 +68,40 @@ namespace brabevex.I2cStudio
 			DetailedTiming[3].FieldUsed = false;
 		}
 
+		/// <summary>
+		/// Builds the views over m_data: each property of a view reads and writes these bytes, so the
+		/// views must be rebuilt whenever m_data is replaced. Each of the four 18-byte descriptors at
+		/// 0x36, 0x48, 0x5A and 0x6C is seen through every descriptor view; its FieldUsed tells which
+		/// one it is.
+		/// </summary>
+		private void Init()
+		{
+			m_video_input_definition = new VideoInputDefinitionData(m_data);
+			m_feature_support = new FeatureSupportData(m_data, 0x18);
+			m_established_timings = new EstablishedTimingsData(m_data, 0x23);
+
+			m_standard_timings = new StandardTimingsData[8];
+			for (int i = 0; i < 8; i++)
+				m_standard_timings[i] = new StandardTimingsData(m_data, 0x26 + 2 * i);
+
+			m_detailed_timing = new DetailedTimingData[4];
+			m_monitor_details_string = new MonitorDetailsStringData[4];
+			m_monitor_range_limits = new MonitorRangeLimitsData[4];
+			m_color_point = new ColorPointData[4];
+			m_monitor_standard_timing = new MonitorStandardTimingData[4];
+			m_manufacturer_specified = new ManufacturerSpecifiedData[4];
+			for (int i = 0; i < 4; i++)
+			{
+				int offset = 0x36 + 18 * i;
+				m_detailed_timing[i] = new DetailedTimingData(m_data, offset);
+				m_monitor_details_string[i] = new MonitorDetailsStringData(m_data, offset);
+				m_monitor_range_limits[i] = new MonitorRangeLimitsData(m_data, offset);
+				m_color_point[i] = new ColorPointData(m_data, offset);
+				m_monitor_standard_timing[i] = new MonitorStandardTimingData(m_data, offset);
+				m_manufacturer_specified[i] = new ManufacturerSpecifiedData(m_data, offset);
+			}
+		}
+
 		public ArrayListByte RawData
 		{
 			get
@@ -273,13 +307,13 @@ namespace brabevex.I2cStudio
 		}
 
 		/// <summary>
-		/// Turns a fixed-point fraction into a double, where bit i counts as 0.5^(length − i). Bit
-		/// 0 is never read, so the smallest step is 2^-(length − 1).
+		/// Turns a fixed-point fraction into a double, where bit i counts as 0.5^(length − i), so
+		/// the smallest step is 2^-length.
 		/// </summary>
 		private double BinaryFraction2Double(UInt16 val, byte length)
 		{
 			double ret = 0.0;
-			for (int i = length - 1; i > 0; i--)
+			for (int i = length - 1; i >= 0; i--)
 			{
 				if ((val & (1 << i)) != 0)
 				{
@@ -292,13 +326,13 @@ namespace brabevex.I2cStudio
 		private UInt16 Double2BinaryFraction(double val, byte length)
 		{
 			// A value of exactly 1.0 passes this check but can only be stored as the sum of all
-			// bits, just below 1.0. Bit 0 is never set.
+			// bits, just below 1.0.
 			if (val > 1.0)
 				throw new System.ArgumentException();
 
 			double remain = val;
 			int ret = 0;
-			for (int i = length - 1; i > 0; i--)
+			for (int i = length - 1; i >= 0; i--)
 			{
 				if (remain >= Math.Pow(0.5, length - i))
 				{
