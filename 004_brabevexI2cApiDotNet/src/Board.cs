@@ -118,7 +118,8 @@ public sealed class Tracer {
 	}
 
 	public void ReceiveMessages(TracerMessageList msgs) {
-		throw new NotImplementedException();
+		// The board hands over the messages recorded since the last call, oldest first.
+		msgs.Add(m_board.CppBoard.TracerReceive());
 	}
 }
 }

@@ -233,19 +233,58 @@ namespace brabevex.I2cApi.DotNet
 			return new ParsedTimestamp(diff, m_hwinfo.timestamp_timebase).ToString();
 		}
 
+		/// <summary>
+		/// Returns a text represenation of the I2C address.
+		/// </summary>
+		/// <param name="index">Position of the parsed trace/scope message.</param>
+		/// <returns>Text representation of the I2C address, e.g. 0x50 (7 bit) or 0x150 (10 bit).</returns>
+		/// <remarks>An empty string is returned for error and power messages
+		/// and if no address is available.</remarks>
 		public string GetI2cAddress(int index)
 		{
-			throw new System.NotImplementedException();
+			ParsedTraceData msg = m_msgs[index] as ParsedTraceData;
+
+			if (msg == null) return "";
+
+			if (msg.i2c_address_status == ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NOT_AVAILABLE) return "";
+
+			// Two hex digits for 7-bit and three for 10-bit addresses.
+			if (msg.i2c_address.IsTenBitAddress == false)
+			{
+				return "0x" + msg.i2c_address.Address.ToString("X2");
+			}
+			else
+			{
+				return "0x" + msg.i2c_address.Address.ToString("X3");
+			}
 		}
 
+		/// <summary>
+		/// Returns a text represenation of the I2C data.
+		/// </summary>
+		/// <param name="index">Position of the parsed trace/scope message.</param>
+		/// <returns>Text representation of the data bytes, hex and space-separated, e.g. "12 AB".</returns>
+		/// <remarks>For error and power messages an empty string is returned.</remarks>
 		public string GetData(int index)
 		{
-			throw new System.NotImplementedException();
+			ParsedTraceData msg = m_msgs[index] as ParsedTraceData;
+
+			if (msg == null) return "";
+
+			System.Text.StringBuilder s = new System.Text.StringBuilder();
+
+			for (int i = 0; i < msg.data.Count; i++)
+			{
+				if (i > 0) s.Append(" ");
+				s.Append(msg.data[i].ToString("X2"));
+			}
+
+			return s.ToString();
 		}
 
 		// data members
 
 		private ParsedTracerMessageList	m_msgs;
 		private HardwareInfo			m_hwinfo;
-}
+	}
 }

@@ -391,7 +391,7 @@ namespace brabevex.I2cApi.DotNet
 
 			// Missing timestamps (ulong.MaxValue) are not filtered here, so the difference can
 			// wrap to a large value.
-			ulong diff = msg_2.start_timestamp - msg_1.stop_timestamp;
+			ulong diff = (ulong)((msg_2.start_timestamp - msg_1.stop_timestamp) * 1e9 / m_hwinfo.timestamp_timebase);
 
 			if (diff >= m_idle_time_min && diff <= m_idle_time_max)
 			{
@@ -407,7 +407,7 @@ namespace brabevex.I2cApi.DotNet
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool MatchMsgTime(ParsedTraceData msg)
 		{
-			ulong diff = msg.stop_timestamp - msg.start_timestamp;
+			ulong diff = (ulong)((msg.stop_timestamp - msg.start_timestamp) * 1e9 / m_hwinfo.timestamp_timebase);
 
 			if (diff >= m_msg_time_min && diff <= m_msg_time_max)
 			{

@@ -248,49 +248,164 @@ namespace brabevex.I2cApi.DotNet
 			return parsed_error;
 		}
 
+		// find the first part message of the complete message that holds part message m_index
 		private void FindCombinedStartIndex()
 		{
-			throw new NotImplementedException();
+			if (m_msgs.CombinedStartReferences.Count == 0)
+			{
+				m_combined_index = -1;
+				m_pos_combined_start = m_pos_start;
+				return;
+			}
+
+			int combined = m_msgs.CombinedStartReferences.GetLowerBound(m_pos_start);
+
+			m_pos_combined_start = m_msgs.CombinedStartReferences[combined];
+			m_combined_index = m_msgs.StartReferences.GetLowerBound(m_pos_combined_start);
 		}
 
 		private void ParseStart(ParsedTraceData parsed_data)
 		{
-			throw new NotImplementedException();
+			parsed_data.start_cond = m_msgs[m_pos_start].type == TracerMessageType.MSG_FRAME_START;
 		}
 
 		private void ParseStop(ParsedTraceData parsed_data)
 		{
-			throw new NotImplementedException();
+			parsed_data.stop_cond = m_msgs[m_pos_stop].type == TracerMessageType.MSG_FRAME_STOP;
 		}
 
+		// the R/W bit of the first byte after the start condition (also of a 10 bit header)
 		private void ParseDirection(ParsedTraceData parsed_data)
 		{
-			throw new NotImplementedException();
+			parsed_data.data_direction = ParsedTraceData.DataDirection.DIRECTION_UNKNOWN;
+
+			if (parsed_data.start_cond == false || m_pos_start + 1 > m_pos_stop) return;
+
+			TracerMessage msg = m_msgs[m_pos_start + 1];
+
+			if (msg.type != TracerMessageType.MSG_FRAME_DATA) return;
+
+			if ((msg.data.data & 0x01) == 0)
+			{
+				parsed_data.data_direction = ParsedTraceData.DataDirection.DIRECTION_TX;
+			}
+			else
+			{
+				parsed_data.data_direction = ParsedTraceData.DataDirection.DIRECTION_RX;
+			}
 		}
 
 		private void ParseAddress(ParsedTraceData parsed_data)
 		{
-			throw new NotImplementedException();
+			parsed_data.i2c_address = new I2cAddress();
+			parsed_data.i2c_address_status = ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NOT_AVAILABLE;
+
+			if (parsed_data.data_direction == ParsedTraceData.DataDirection.DIRECTION_UNKNOWN) return;
+
+			TracerMessage msg = m_msgs[m_pos_start + 1];
+			byte first_data_byte = msg.data.data;
+
+			// a HS master code (00001xxx) carries no address
+			if ((first_data_byte & 0xF8) == 0x08) return;
+
+			if ((first_data_byte & 0xF8) != 0xF0)
+			{
+				// 7 bit address
+				parsed_data.i2c_address.SetAddress((ushort)(first_data_byte >> 1), false);
+				parsed_data.i2c_address_status = AddressStatus(msg.data.confirmation);
+				return;
+			}
+
+			// 10 bit address: the full address is in the TX header of this message, or, after a
+			// repeated start on RX, in the one of an earlier part of the complete message
+			ParseAddress10BitTx(parsed_data.i2c_address, ref parsed_data.i2c_address_status);
+
+			if (parsed_data.data_direction == ParsedTraceData.DataDirection.DIRECTION_RX &&
+				parsed_data.i2c_address_status != ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NOT_AVAILABLE)
+			{
+				// the RX header byte itself confirms the address
+				parsed_data.i2c_address_status = AddressStatus(msg.data.confirmation);
+			}
 		}
 
+		private static ParsedTraceData.I2cAddressStatus AddressStatus(TracerMessageDataConfirmation confirmation)
+		{
+			switch(confirmation)
+			{
+			case TracerMessageDataConfirmation.DATA_CONFIRMATION_ACK:
+				return ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_OK;
+			case TracerMessageDataConfirmation.DATA_CONFIRMATION_NACK:
+				return ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NACK;
+			default:
+				return ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NO_CONFIRMATION;
+			}
+		}
+
+		// first stamped message of the part (ulong.MaxValue marks messages without time)
 		private void ParseStartTimestamps(ParsedTraceDataBase parsed_data)
 		{
-			throw new NotImplementedException();
+			parsed_data.start_timestamp = ulong.MaxValue;
+
+			for (int pos = m_pos_start; pos <= m_pos_stop; pos++)
+			{
+				parsed_data.start_timestamp = m_msgs[pos].timestamp;
+				if (parsed_data.start_timestamp != ulong.MaxValue) break;
+			}
 		}
 
+		// last stamped message of the part
 		private void ParseStopTimestamps(ParsedTraceDataBase parsed_data)
 		{
-			throw new NotImplementedException();
+			parsed_data.stop_timestamp = ulong.MaxValue;
+
+			for (int pos = m_pos_stop; pos >= m_pos_start; pos--)
+			{
+				parsed_data.stop_timestamp = m_msgs[pos].timestamp;
+				if (parsed_data.stop_timestamp != ulong.MaxValue) break;
+			}
 		}
 
 		private void ParseData(ParsedTraceData parsed_data)
 		{
-			throw new NotImplementedException();
+			parsed_data.data = new ArrayListByte();
+			parsed_data.nack_pos = new ArrayListByte();
+
+			for (int pos = parsed_data.first_data_byte_index; pos <= m_pos_stop; pos++)
+			{
+				TracerMessage msg = m_msgs[pos];
+
+				if (msg.type != TracerMessageType.MSG_FRAME_DATA) continue;
+
+				// on RX the master NACKs the last byte to end the read: that is no refusal
+				bool last_rx_byte = parsed_data.data_direction == ParsedTraceData.DataDirection.DIRECTION_RX &&
+					(pos == m_pos_stop || m_msgs[pos + 1].type == TracerMessageType.MSG_FRAME_STOP);
+
+				if (msg.data.confirmation == TracerMessageDataConfirmation.DATA_CONFIRMATION_NACK && !last_rx_byte)
+				{
+					parsed_data.nack_pos.Add((byte)parsed_data.data.Count);
+				}
+
+				parsed_data.data.Add(msg.data.data);
+			}
 		}
 
+		// a complete message opened by a HS master code runs at high speed
 		private void ParseSpeed(ParsedTraceData parsed_data)
 		{
-			throw new NotImplementedException();
+			parsed_data.speed = ParsedTraceData.BusSpeed.UNKNOWN_SPEED;
+
+			if (m_msgs[m_pos_combined_start].type != TracerMessageType.MSG_FRAME_START) return;
+
+			parsed_data.speed = ParsedTraceData.BusSpeed.FULL_SPEED;
+
+			if (m_pos_combined_start + 1 > m_msgs.LastElementIndex) return;
+
+			TracerMessage msg = m_msgs[m_pos_combined_start + 1];
+
+			if (msg.type == TracerMessageType.MSG_FRAME_DATA && (msg.data.data & 0xF8) == 0x08)
+			{
+				parsed_data.speed = ParsedTraceData.BusSpeed.HIGH_SPEED;
+			}
 		}
 
 		// data members

@@ -266,6 +266,8 @@ namespace brabevex.I2cApi.DotNet
           }
         }
 
+        if (get_Item(last).timestamp <= timestamp)
+          return last;
         return first;
       }
     }
@@ -458,14 +460,88 @@ namespace brabevex.I2cApi.DotNet
       return (int)m_add_next_element_index - (int)m_number_of_removed_elements;
     }
 
+    /// <summary>
+    /// Messages are kept in temp files of m_cache_block_size messages each, and read back in
+    /// sub-blocks of m_cache_subblock_size, at most m_cache_max_subblocks of them in memory.
+    /// </summary>
     public TracerMessageList()
     {
-      throw new NotImplementedException();
+      m_cache_block_size = 20000;
+      m_cache_subblock_size = 1000;
+      m_cache_max_subblocks = 10;
+      m_cache_number_subblocks = 0;
+
+      m_size_limit = int.MaxValue;
+
+      // MAX_PATH + 1
+      m_temp_path = (sbyte*)Module.@new(261U);
+      Module.GetTempPathA(261U, m_temp_path);
+
+      m_temp_file_names = (std.StringVector*)Module.@new((uint)sizeof(std.StringVector));
+      m_temp_file_names->data = 0;
+      m_temp_file_names->size = 0;
+      m_temp_file_names->capacity = 0;
+
+      m_cache_fd_write = null;
+      m_cache_fd_read = null;
+      m_fd_read_block_number = 0;
+
+      m_add_next_element_index = 0;
+      m_number_of_removed_elements = 0;
+
+      m_cache_blocks = (std.SubBlockVector*)Module.@new((uint)sizeof(std.SubBlockVector));
+      m_cache_blocks->data = 0;
+      m_cache_blocks->size = 0;
+      m_cache_blocks->capacity = 0;
+
+      m_start_references = new StartReferencesList();
+      m_combined_start_references = new StartReferencesList();
+      m_stopped = false;
+
+      m_live_cnt = 0;
     }
 
+    /// <summary>
+    /// Closes and deletes the temp files; blocks already removed have no file left.
+    /// </summary>
     public void Dispose()
     {
-      throw new NotImplementedException();
+      Monitor.Enter(this);
+      if (m_cache_fd_write != null)
+      {
+        Module.fclose(m_cache_fd_write);
+        m_cache_fd_write = null;
+      }
+      if (m_cache_fd_read != null)
+      {
+        Module.fclose(m_cache_fd_read);
+        m_cache_fd_read = null;
+      }
+      if (m_temp_file_names != null)
+      {
+        for (uint block = m_number_of_removed_elements / m_cache_block_size;
+             block < m_temp_file_names->size; block++)
+        {
+          Module.remove(Module.StringVectorAt(m_temp_file_names, block));
+        }
+        Module.StringVectorClear(m_temp_file_names);
+        Module.delete(m_temp_file_names);
+        m_temp_file_names = null;
+      }
+      if (m_cache_blocks != null)
+      {
+        ClearMemoryCache();
+        Module.SubBlockVectorClear(m_cache_blocks);
+        Module.delete(m_cache_blocks);
+        m_cache_blocks = null;
+      }
+      if (m_temp_path != null)
+      {
+        Module.delete(m_temp_path);
+        m_temp_path = null;
+      }
+      Monitor.Exit(this);
+      GC.SuppressFinalize(this);
     }
 
     [IndexerName("IndexByTimestamp")]
@@ -474,24 +550,238 @@ namespace brabevex.I2cApi.DotNet
       get { return get_Item(index); }
     }
 
+    /// <summary>
+    /// Appends a message, as the board's tracer does; ConvertMessage gives it the native form that
+    /// is stored.
+    /// </summary>
+    public void Add(TracerMessage msg)
+    {
+      STracerMessage unmanaged_msg = new STracerMessage();
+      ConvertMessage.ToUnmanaged(msg, &unmanaged_msg);
+      Monitor.Enter(this);
+      try
+      {
+        AddBackend(&unmanaged_msg);
+      }
+      finally
+      {
+        Monitor.Exit(this);
+      }
+    }
+
+    /// <summary>
+    /// Appends the native messages received from the board, oldest first.
+    /// </summary>
+    internal void Add(STracerMessage[] msgs)
+    {
+      Monitor.Enter(this);
+      try
+      {
+        fixed (STracerMessage* first = msgs)
+        {
+          for (int i = 0; i < msgs.Length; i++)
+            AddBackend(first + i);
+        }
+      }
+      finally
+      {
+        Monitor.Exit(this);
+      }
+    }
+
+    /// <summary>
+    /// Writes the message to the temp file of its block, a new file at each block start, and
+    /// drops the oldest messages beyond the size limit.
+    /// </summary>
+    private void AddBackend(STracerMessage* msg)
+    {
+      uint index = m_add_next_element_index;
+      if (index % m_cache_block_size == 0)
+      {
+        if (m_cache_fd_write != null)
+        {
+          Module.fclose(m_cache_fd_write);
+          m_cache_fd_write = null;
+        }
+        sbyte* file_name = (sbyte*)Module.@new(261U);
+        if (Module.GetTempFileNameA(m_temp_path, "trc", 0, file_name) != 0)
+        {
+          Module.StringVectorPushBack(m_temp_file_names, file_name);
+          m_cache_fd_write = Module.fopen(file_name, "wb");
+        }
+        Module.delete(file_name);
+        if (m_cache_fd_write == null)
+          throw new ExceptionTracerMessageListIo("Cannot create a temp file in " + TempPath + ".");
+      }
+
+      StartReferencesAdd(msg, (int)index);
+
+      if (Module.fwrite(msg, (uint)sizeof(STracerMessage), 1, m_cache_fd_write) != 1)
+        throw new ExceptionTracerMessageListIo("Cannot write to a temp file in " + TempPath + ".");
+      m_add_next_element_index++;
+
+      if ((uint)this.Count > m_size_limit)
+        RemoveBackend(this.Count - (int)m_size_limit);
+    }
+
+    /// <summary>
+    /// Drops count messages from the front, deletes the temp files of blocks left empty and puts
+    /// both start-reference lists right again.
+    /// </summary>
     private void RemoveBackend(int count)
     {
-      throw new NotImplementedException();
+      if (count < 0 || count > this.Count)
+        throw new ExceptionTracerMessageListOutOfRange();
+
+      Monitor.Enter(this);
+      uint first_block = m_number_of_removed_elements / m_cache_block_size;
+      m_number_of_removed_elements += (uint)count;
+      for (uint block = first_block; block < m_number_of_removed_elements / m_cache_block_size; block++)
+      {
+        if (m_cache_fd_write != null && block == (m_add_next_element_index - 1) / m_cache_block_size)
+        {
+          Module.fclose(m_cache_fd_write);
+          m_cache_fd_write = null;
+        }
+        if (m_cache_fd_read != null && block == m_fd_read_block_number)
+        {
+          Module.fclose(m_cache_fd_read);
+          m_cache_fd_read = null;
+        }
+        uint subblocks = m_cache_block_size / m_cache_subblock_size;
+        for (uint i = block * subblocks; i < (block + 1) * subblocks && i < m_cache_blocks->size; i++)
+        {
+          SubBlock sb = Module.SubBlockVectorAt(m_cache_blocks, i) as SubBlock;
+          if (sb != null)
+          {
+            sb.Dispose();
+            Module.SubBlockVectorSet(m_cache_blocks, i, null);
+            m_cache_number_subblocks--;
+          }
+        }
+        Module.remove(Module.StringVectorAt(m_temp_file_names, block));
+      }
+
+      StartReferencesRemove(m_start_references);
+      StartReferencesRemove(m_combined_start_references);
+      Monitor.Exit(this);
     }
 
     private void ClearMemoryCache()
     {
-      throw new NotImplementedException();
+      for (uint i = 0; i < m_cache_blocks->size; i++)
+      {
+        SubBlock sb = Module.SubBlockVectorAt(m_cache_blocks, i) as SubBlock;
+        if (sb != null)
+        {
+          sb.Dispose();
+          Module.SubBlockVectorSet(m_cache_blocks, i, null);
+        }
+      }
+      m_cache_number_subblocks = 0;
     }
 
+    /// <summary>
+    /// Returns the message from the memory cache, or null when its sub-block is not loaded or was
+    /// loaded before the message arrived. A hit marks the sub-block as used last.
+    /// </summary>
     private TracerMessage ReturnItem(uint block_number, uint subblock_number, uint element_number)
     {
-      throw new NotImplementedException();
+      uint i = block_number * (m_cache_block_size / m_cache_subblock_size) + subblock_number;
+      if (i >= m_cache_blocks->size)
+        return null;
+
+      SubBlock sb = Module.SubBlockVectorAt(m_cache_blocks, i) as SubBlock;
+      if (sb == null || element_number >= (uint)sb.msgs.Count)
+        return null;
+
+      sb.live_cnt = m_live_cnt++;
+      return (TracerMessage)sb.msgs[(int)element_number];
     }
 
+    /// <summary>
+    /// Loads a sub-block from its temp file into the memory cache, first dropping the least
+    /// recently used sub-block when the cache is full.
+    /// </summary>
     private void ReadSubBlock(uint block_number, uint subblock_number)
     {
-      throw new NotImplementedException();
+      Monitor.Enter(this);
+      try
+      {
+        uint i = block_number * (m_cache_block_size / m_cache_subblock_size) + subblock_number;
+        uint first = block_number * m_cache_block_size + subblock_number * m_cache_subblock_size;
+        uint count = Math.Min(m_cache_subblock_size, m_add_next_element_index - first);
+
+        // The block being written may hold messages not yet flushed.
+        if (m_cache_fd_write != null && block_number == (m_add_next_element_index - 1) / m_cache_block_size)
+          Module.fflush(m_cache_fd_write);
+
+        if (m_cache_fd_read == null || m_fd_read_block_number != block_number)
+        {
+          if (m_cache_fd_read != null)
+            Module.fclose(m_cache_fd_read);
+          m_cache_fd_read = Module.fopen(Module.StringVectorAt(m_temp_file_names, block_number), "rb");
+          m_fd_read_block_number = block_number;
+          if (m_cache_fd_read == null)
+            throw new ExceptionTracerMessageListIo("Cannot open a temp file in " + TempPath + ".");
+        }
+
+        SubBlock sb = new SubBlock();
+        STracerMessage* buffer = (STracerMessage*)Module.@new(count * (uint)sizeof(STracerMessage));
+        try
+        {
+          Module.fseek(m_cache_fd_read, (int)(subblock_number * m_cache_subblock_size) * sizeof(STracerMessage), 0);
+          if (Module.fread(buffer, (uint)sizeof(STracerMessage), count, m_cache_fd_read) != count)
+            throw new ExceptionTracerMessageListIo("Cannot read a temp file in " + TempPath + ".");
+          for (uint j = 0; j < count; j++)
+          {
+            TracerMessage msg = new TracerMessage();
+            ConvertMessage.ToManaged(buffer + j, msg);
+            sb.msgs.Add(msg);
+          }
+        }
+        finally
+        {
+          Module.delete(buffer);
+        }
+
+        if (i >= m_cache_blocks->size)
+          Module.SubBlockVectorResize(m_cache_blocks, i + 1);
+
+        SubBlock old = Module.SubBlockVectorAt(m_cache_blocks, i) as SubBlock;
+        if (old != null)
+        {
+          // reloaded because messages arrived after it was read
+          old.Dispose();
+        }
+        else if (m_cache_number_subblocks >= m_cache_max_subblocks)
+        {
+          uint lru = 0;
+          uint min_live_cnt = uint.MaxValue;
+          for (uint j = 0; j < m_cache_blocks->size; j++)
+          {
+            SubBlock c = Module.SubBlockVectorAt(m_cache_blocks, j) as SubBlock;
+            if (c != null && c.live_cnt <= min_live_cnt)
+            {
+              min_live_cnt = c.live_cnt;
+              lru = j;
+            }
+          }
+          ((SubBlock)Module.SubBlockVectorAt(m_cache_blocks, lru)).Dispose();
+          Module.SubBlockVectorSet(m_cache_blocks, lru, null);
+        }
+        else
+        {
+          m_cache_number_subblocks++;
+        }
+
+        sb.live_cnt = m_live_cnt++;
+        Module.SubBlockVectorSet(m_cache_blocks, i, sb);
+      }
+      finally
+      {
+        Monitor.Exit(this);
+      }
     }
 
     ~TracerMessageList()
