@@ -127,8 +127,33 @@ public sealed partial class BoardRemote {
 			board_tmp.Dispose();
 	}
 
+	/// <summary>
+	/// A board object for the scheduler at ip_address. Port and password come from the entry of
+	/// SchedulerList for that scheduler, found by its address or by the host name it resolves to
+	/// (dns_name); a scheduler not in the list is reached on ip_port without a password.
+	/// </summary>
 	private Board CreateBoard(string ip_address, ushort ip_port, string dns_name) {
-		throw new NotImplementedException();
+		Scheduler scheduler = null;
+		for (int n = 0; n < m_schedulers.Count && scheduler == null; ++n) {
+			Scheduler s = m_schedulers[n] as Scheduler;
+			if (string.Compare(s.remote_address, ip_address) == 0)
+				scheduler = s;
+			else if (dns_name.Length != 0) {
+				// A name that does not resolve matches nothing.
+				try {
+					if (string.Compare(DnsResolve(s.remote_address), dns_name, true) == 0)
+						scheduler = s;
+				} catch (System.Exception) {
+				}
+			}
+		}
+
+		if (scheduler == null)
+			scheduler = new Scheduler(ip_address, ip_port, "");
+		CheckLocalhostEntry(scheduler);
+		// The board keeps ip_address as its scheduler address, so AreBoardsAvailable can reuse
+		// it for the next entry of the same address.
+		return new Board(ip_address, scheduler.remote_port, scheduler.password);
 	}
 
 	private void CheckLocalhostEntry(Scheduler scheduler) {

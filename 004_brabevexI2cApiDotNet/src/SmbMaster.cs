@@ -92,6 +92,96 @@ namespace brabevex.I2cApi.DotNet
 			}
 		}
 
+		public void TransferData(SmbMasterMessageQuickCommand msg)
+		{
+			CheckStatus(m_smb_master.QuickCommand(SmbAddress(msg), msg.TxDirection));
+		}
+
+		public void TransferData(SmbMasterMessageSendByte msg)
+		{
+			CheckStatus(m_smb_master.SendByte(SmbAddress(msg), msg.Data, msg.WithPec));
+		}
+
+		public void TransferData(SmbMasterMessageReceiveByte msg)
+		{
+			byte data;
+			CheckStatus(m_smb_master.ReceiveByte(SmbAddress(msg), msg.WithPec, out data));
+			msg.Data = data;
+		}
+
+		public void TransferData(SmbMasterMessageWriteByte msg)
+		{
+			CheckStatus(m_smb_master.WriteByte(SmbAddress(msg), msg.Command, msg.Data, msg.WithPec));
+		}
+
+		public void TransferData(SmbMasterMessageReadByte msg)
+		{
+			byte data;
+			CheckStatus(m_smb_master.ReadByte(SmbAddress(msg), msg.Command, msg.WithPec, out data));
+			msg.Data = data;
+		}
+
+		public void TransferData(SmbMasterMessageWriteWord msg)
+		{
+			CheckStatus(m_smb_master.WriteWord(SmbAddress(msg), msg.Command, msg.Data, msg.WithPec));
+		}
+
+		public void TransferData(SmbMasterMessageReadWord msg)
+		{
+			ushort data;
+			CheckStatus(m_smb_master.ReadWord(SmbAddress(msg), msg.Command, msg.WithPec, out data));
+			msg.Data = data;
+		}
+
+		public void TransferData(SmbMasterMessageCmdProcessCall msg)
+		{
+			ushort data;
+			CheckStatus(m_smb_master.ProcessCall(SmbAddress(msg), msg.Command, msg.DataTx, msg.WithPec, out data));
+			msg.DataRx = data;
+		}
+
+		public void TransferData(SmbMasterMessageBlockWrite msg)
+		{
+			CheckStatus(m_smb_master.BlockWrite(SmbAddress(msg), msg.Command, msg.Data.ByteArray, msg.WithPec));
+		}
+
+		public void TransferData(SmbMasterMessageBlockRead msg)
+		{
+			byte[] data;
+			CheckStatus(m_smb_master.BlockRead(SmbAddress(msg), msg.Command, msg.WithPec, out data));
+			msg.Data.ByteArray = data;
+		}
+
+		public void TransferData(SmbMasterMessageBlockWriteRead msg)
+		{
+			byte[] data;
+			CheckStatus(m_smb_master.BlockWriteRead(SmbAddress(msg), msg.Command, msg.DataTx.ByteArray, msg.WithPec, out data));
+			msg.DataRx.ByteArray = data;
+		}
+
+		/// <summary>
+		/// The SMBus has 7-bit addresses only: a 10-bit one throws ExceptionSmbI2cAddress.
+		/// </summary>
+		private static byte SmbAddress(SmbMasterMessage msg)
+		{
+			I2cAddress address = msg.Address;
+			address.VerifySMBAddress();
+			return (byte)address.Address;
+		}
+
+		/// <summary>
+		/// A failed transfer throws ExceptionSmbTransfer and leaves the message as it was: a byte
+		/// not acknowledged, or, with PEC, a PEC byte read that does not match the CRC of the
+		/// transfer (the data read is then not taken).
+		/// </summary>
+		private static void CheckStatus(brabevex.I2cApi.Cpp.SmbStatus status)
+		{
+			if (status == brabevex.I2cApi.Cpp.SmbStatus.SMB_NACK)
+				throw new ExceptionSmbTransfer("The SMBus slave has not acknowledged the transfer.");
+			if (status == brabevex.I2cApi.Cpp.SmbStatus.SMB_PEC_ERROR)
+				throw new ExceptionSmbTransfer("The PEC byte read does not match the data of the SMBus transfer.");
+		}
+
 		private brabevex.I2cApi.Cpp.CSmbMaster m_smb_master;
 	}
 }

@@ -1,5 +1,6 @@
 namespace brabevex.I2cApi.DotNet {
 using System;
+using System.Runtime.InteropServices;
 using brabevex.I2cApi.Cpp;
 
 /// <summary>
@@ -34,78 +35,125 @@ public sealed partial class Adc {
 	private unsafe ConvertSamplingCompletion* m_convert_sampling_completion;
 	private unsafe ConvertTransmissionCompletion* m_convert_transmission_completion;
 
-	public int SamplingRate {
+	private Board m_board;
+
+	/// <summary>
+	/// Takes the board's converter with its host buffer and completion callbacks, and has the
+	/// callbacks raise the events.
+	/// </summary>
+	internal unsafe Adc(Board board) {
+		m_board = board;
+		m_adc = board.CppBoard.Adc;
+		m_adc_data_unmanaged = m_adc->data;
+		m_convert_sampling_completion = m_adc->sampling_completion;
+		m_convert_transmission_completion = m_adc->transmission_completion;
+		m_convert_sampling_completion->SetHandler(TriggerSamplingCompletion);
+		m_convert_transmission_completion->SetHandler(TriggerTransmissionCompletion);
+	}
+
+	/// <summary>
+	/// Samples per second.
+	/// </summary>
+	public unsafe int SamplingRate {
 		set {
-			throw new NotImplementedException();
+			m_adc->sampling_rate = value;
 		}
 	}
 
-	public int PreTrigger {
+	/// <summary>
+	/// Number of samples taken before the trigger, up to
+	/// <see cref="HardwareInfo.adc_max_pretrigger"/>.
+	/// </summary>
+	public unsafe int PreTrigger {
 		set {
-			throw new NotImplementedException();
+			m_adc->pretrigger = value;
 		}
 	}
 
-	public bool UseStartAsTrigger {
+	public unsafe bool UseStartAsTrigger {
 		set {
-			throw new NotImplementedException();
+			m_adc->use_start_as_trigger = value;
 		}
 	}
 
-	public bool UseStopAsTrigger {
+	public unsafe bool UseStopAsTrigger {
 		set {
-			throw new NotImplementedException();
+			m_adc->use_stop_as_trigger = value;
 		}
 	}
 
-	public bool UseAckAsTrigger {
+	public unsafe bool UseAckAsTrigger {
 		set {
-			throw new NotImplementedException();
+			m_adc->use_ack_as_trigger = value;
 		}
 	}
 
-	public bool UseNackAsTrigger {
+	public unsafe bool UseNackAsTrigger {
 		set {
-			throw new NotImplementedException();
+			m_adc->use_nack_as_trigger = value;
 		}
 	}
 
-	public bool UseErrorAsTrigger {
+	public unsafe bool UseErrorAsTrigger {
 		set {
-			throw new NotImplementedException();
+			m_adc->use_error_as_trigger = value;
 		}
 	}
 
-	public bool UseTestpin1AsTrigger {
+	public unsafe bool UseTestpin1AsTrigger {
 		set {
-			throw new NotImplementedException();
+			m_adc->use_testpin1_as_trigger = value;
 		}
 	}
 
-	public bool UseTestpin2AsTrigger {
+	public unsafe bool UseTestpin2AsTrigger {
 		set {
-			throw new NotImplementedException();
+			m_adc->use_testpin2_as_trigger = value;
 		}
 	}
 
+	/// <summary>
+	/// Starts sampling; <see cref="OnSamplingCompletion"/> is raised when it has finished.
+	/// </summary>
 	public void Start() {
-		throw new NotImplementedException();
+		m_board.CppBoard.AdcStart();
 	}
 
-	public bool SamplingCompleted {
+	public unsafe bool SamplingCompleted {
 		get {
-			throw new NotImplementedException();
+			return m_adc->sampling_completed;
 		}
 	}
 
+	/// <summary>
+	/// Transfers the samples into adc_data; <see cref="OnTransmissionCompletion"/> is raised
+	/// when they are there.
+	/// </summary>
 	public void TransferData(AdcData adc_data) {
-		throw new NotImplementedException();
+		m_adc_data = adc_data;
+		m_board.CppBoard.AdcTransferData();
 	}
 
-	public bool TransmissionCompleted {
+	public unsafe bool TransmissionCompleted {
 		get {
-			throw new NotImplementedException();
+			return m_adc->transmission_completed;
 		}
+	}
+
+	/// <summary>
+	/// Copies the samples from the host buffer into the AdcData given to TransferData, then
+	/// raises the event.
+	/// </summary>
+	private unsafe void TriggerTransmissionCompletion() {
+		byte[] scl = new byte[m_adc_data_unmanaged->count];
+		byte[] sda = new byte[m_adc_data_unmanaged->count];
+		Marshal.Copy((IntPtr)m_adc_data_unmanaged->scl, scl, 0, scl.Length);
+		Marshal.Copy((IntPtr)m_adc_data_unmanaged->sda, sda, 0, sda.Length);
+		m_adc_data.data_scl.ByteArray = scl;
+		m_adc_data.data_sda.ByteArray = sda;
+		EventHandler handler = OnTransmissionCompletion;
+		if (handler != null)
+			handler(this);
 	}
 
 	/// <summary>

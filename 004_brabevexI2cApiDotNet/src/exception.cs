@@ -187,6 +187,26 @@ public class ExceptionIrdDeviceVerification : Exception {
 }
 
 /// <summary>
+/// Represents the error that occurs while opening a board of a type or serial number that is not
+/// there.
+/// </summary>
+public class ExceptionBoardNotFound : Exception {
+	public ExceptionBoardNotFound(BoardType board_type, ushort serial_number) : base("No board " +
+		"of type " + board_type.ToString() + " with serial number " + serial_number.ToString() +
+		" has been found.") {
+	}
+}
+
+/// <summary>
+/// Represents the error that occurs when an SMBus transfer fails: a byte (the address included)
+/// is not acknowledged, or the PEC byte read does not match the bytes of the transfer.
+/// </summary>
+public class ExceptionSmbTransfer : Exception {
+	public ExceptionSmbTransfer(string description) : base(description) {
+	}
+}
+
+/// <summary>
 /// Represents the error that occurs while setting a bitrate the board does not support.
 /// </summary>
 public class ExceptionMasterInvalidBitrate : ExceptionMaster {
