@@ -1,7 +1,11 @@
 // Plays the callers of the libraries: a .NET program using i2capi_dotnet on the stand-in board,
 // LabVIEW calling the wrapper, and the plug-in host loading the EDID plug-in.
 using System;
+using System.Windows.Forms;
 using brabevex.I2cApi.DotNet;
+using LptPort = brabevex.I2cApiLabview.LptPort;
+using Labview = brabevex.I2cApiLabview.Labview;
+using LabviewException = brabevex.I2cApiLabview.LabviewException;
 
 namespace brabevex.Example
 {
@@ -11,6 +15,7 @@ namespace brabevex.Example
 		{
 			Console.WriteLine("I2C tool suite example");
 			BoardExample();
+			LabviewExample();
 			return 0;
 		}
 
@@ -45,8 +50,66 @@ namespace brabevex.Example
 				read.Add(rx);
 				board.Master.TransferData(read);
 				Console.WriteLine("Read from " + address + " at 0x10: " + Hex(rx.Data.ByteArray));
+
+				// The tracer records from its start: an EDID block written to 0x50 is read back
+				// and the formatted rows printed.
+				TracerMessageList msgs = new TracerMessageList();
+				board.Tracer.Enabled = true;
+				ArrayListByte edid = new ArrayListByte();
+				edid.Add(0x00);
+				foreach (byte b in new brabevex.I2cStudio.VesaData().RawData.ByteArray)
+					edid.Add(b);
+				MasterMessageList write_edid = new MasterMessageList();
+				write_edid.Add(new MasterMessageTx(address, edid));
+				board.Master.TransferData(write_edid);
+				ArrayListByte offset = new ArrayListByte();
+				offset.Add(0x00);
+				MasterMessageList read_edid = new MasterMessageList();
+				read_edid.Add(new MasterMessageTx(address, offset));
+				read_edid.Add(new MasterMessageRx(address, 128));
+				board.Master.TransferData(read_edid);
+				board.Tracer.ReceiveMessages(msgs);
+
+				ParsedTracerMessageList parsed = new ParsedTracerMessageList(msgs, 10);
+				FormattedTraceData rows = new FormattedTraceData(parsed, board.HardwareInfoOfOpenBoard);
+				Console.WriteLine("Trace: flags | no. | address | length | absolute | idle | message time | data");
+				for (int i = 0; i < parsed.Count; i++)
+				{
+					string row_data = rows.GetData(i);
+					Console.WriteLine(rows.GetFlags(i) + " | " + rows.GetMessageNo(i) + " | " + rows.GetI2cAddress(i)
+						+ " | " + rows.GetLength(i) + " | " + rows.GetAbsTime(i, 0) + " | " + rows.GetIdleTime(i)
+						+ " | " + rows.GetMsgTime(i) + " | " + (row_data.Length > 23 ? row_data.Substring(0, 23) + " ..." : row_data));
+				}
+
+				// The plug-in host loads the EDID plug-in and hands it the last complete message.
+				PlugIn plugin = new PlugIn();
+				Console.WriteLine("Plug-in " + plugin.Version.major + "." + plugin.Version.minor + ": " + plugin.SupportedDevices[0]);
+				plugin.HardwareInfo = board.HardwareInfoOfOpenBoard;
+				plugin.UsedDevice = 0;
+				using (RichTextBox result = new RichTextBox())
+				{
+					plugin.InterpretData(parsed.GetCompleteMessage(parsed.CompleteMessageCount - 1), result);
+					Console.WriteLine(result.Text);
+				}
+				msgs.Dispose();
 				board.Close();
 			}
+		}
+
+		// LabVIEW calls the wrapper: the stand-in board has no LabVIEW licence, so Open refuses it.
+		private static void LabviewExample()
+		{
+			Labview labview = new Labview();
+			try
+			{
+				labview.Open(brabevex.I2cApiLabview.BoardType.DUMMY, 1, "127.0.0.1", Board.GetSchedulerIpPort(), "", LptPort.OFF);
+			}
+			catch (LabviewException e)
+			{
+				Console.WriteLine("Labview.Open: " + e.Message);
+			}
+			Console.WriteLine("Labview.IsOpen: " + labview.IsOpen);
+			labview.Close();
 		}
 
 		private static string Hex(byte[] bytes)
