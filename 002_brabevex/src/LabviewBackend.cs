@@ -80,12 +80,18 @@ namespace brabevex {
             }
 
             /// <summary>
-            /// Safe to call repeatedly; after the first call m_board is null and nothing is done.
+            /// The text raised when the board refuses a bitrate: the bitrates it accepts.
             /// </summary>
             private string GetMasterBitrates() {
-                throw new NotImplementedException();
+                return "Invalid bitrate. The board accepts the bitrates "
+                    + String.Join(", ", this.m_board.Master.GetBitrates(false))
+                    + " Hz (0 for its default) and the high speed bitrates "
+                    + String.Join(", ", this.m_board.Master.GetBitrates(true)) + " Hz.";
             }
 
+            /// <summary>
+            /// Safe to call repeatedly; after the first call m_board is null and nothing is done.
+            /// </summary>
             public void Close() {
                 if (this.m_board != null) {
                     this.m_board.Close();

@@ -147,6 +147,14 @@ public sealed class Master {
 	}
 
 	/// <summary>
+	/// The bitrates in Hz the board accepts for <see cref="Bitrate"/> (0 for its default), or
+	/// with high_speed those for <see cref="BitrateHs"/>.
+	/// </summary>
+	public uint[] GetBitrates(bool high_speed) {
+		return (uint[])(high_speed ? brabevex.I2cApi.Cpp.CBoard.BitratesHs : brabevex.I2cApi.Cpp.CBoard.Bitrates).Clone();
+	}
+
+	/// <summary>
 	/// Puts the messages on the bus in order, each from START to STOP. A MasterMessageTx
 	/// followed by a MasterMessageRx to the same address is one combined message, the read
 	/// after a repeated start. A MasterMessageRx receives the bytes read into its Data; the
