@@ -2,6 +2,9 @@ using System.Collections;
 using brabevex.I2cApi.DotNet;
 using Xunit;
 
+// The test classes share the temp folder and the stand-in's environment, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class AddressTests
 {
 	[Fact]
