@@ -541,22 +541,134 @@ namespace brabevex.I2cApi.DotNet
 		// -----------------------------------------------------------------------
 		private string GetDataOfRawSubMsg_AsciiStyle(ParsedTraceData sub_msg)
 		{
-			throw new NotImplementedException();
+			System.Text.StringBuilder result = new System.Text.StringBuilder();
+
+			// Display characters (0x20..0x7E) stand for themselves; every other byte becomes the
+			// unknown character 0x20, e.g. 0x41 0x0A 0x42 gives "A B".
+			for (int i=0; i<sub_msg.data.Count; i++)
+			{
+				byte data = sub_msg.data[i];
+				if ((data >= 0x20) && (data <= 0x7E))
+					result.Append((char)data);
+				else
+					result.Append(' ');
+			}
+			return(result.ToString());
 		}
 		// -----------------------------------------------------------------------
 		private string GetDataOfRawSubMsg_EscapeStyle(ParsedTraceData sub_msg)
 		{
-			throw new NotImplementedException();
+			System.Text.StringBuilder result = new System.Text.StringBuilder();
+
+			// Display characters stand for themselves, every other byte is escaped as its number,
+			// e.g. 0x41 0x0A 0x42 gives "A\x0AB"; the backslash itself is escaped as "\\".
+			for (int i=0; i<sub_msg.data.Count; i++)
+			{
+				byte data = sub_msg.data[i];
+				if (data == 0x5C)
+					result.Append("\\\\");
+				else if ((data >= 0x20) && (data <= 0x7E))
+					result.Append((char)data);
+				else
+					result.Append("\\x" + data.ToString("X2"));
+			}
+			return(result.ToString());
 		}
 		// -----------------------------------------------------------------------
 		private void GetI2cAddressOfRawSubMsg(ParsedTraceData sub_msg, RawSubMessage result)
 		{
-			throw new NotImplementedException();
+			const bool true_value = true;
+
+			result.i2c_addr = "";
+			result.i2c_addr_type = "";
+			result.i2c_addr_alias = "";
+
+			// A part without an address (e.g. a HS master code) leaves every field empty.
+			if (sub_msg.i2c_address_status == ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NOT_AVAILABLE)
+				return;
+
+			UInt32 i2c_addr = sub_msg.i2c_address.Address;
+			if (sub_msg.i2c_address.IsTenBitAddress == false)
+			{
+				if (m_i2c_addr_8bit == true_value)
+				{
+					// Unlike register and value messages, a raw part knows its R/W bit, e.g. a read
+					// from 0x50 shows as 0xA1.
+					i2c_addr = i2c_addr<<1;
+					if (sub_msg.data_direction == ParsedTraceData.DataDirection.DIRECTION_RX)
+						i2c_addr = i2c_addr | 0x01;
+					result.i2c_addr_type = "8";
+				}
+				else
+				{
+					result.i2c_addr_type = "7";
+				}
+				if (m_i2c_addr_hex == true_value)
+				{
+					result.i2c_addr = "0x"+i2c_addr.ToString("X2");
+				}
+				else
+				{
+					result.i2c_addr = i2c_addr.ToString("D3");
+				}
+			}
+			else
+			{
+				if (m_i2c_addr_hex == true_value)
+				{
+					result.i2c_addr = "0x"+i2c_addr.ToString("X3");
+				}
+				else
+				{
+					result.i2c_addr = i2c_addr.ToString("D4");
+				}
+				result.i2c_addr_type = "10";
+			}
+
+			if (m_ird_map.Contains(sub_msg.i2c_address) == true_value)
+			{
+				result.i2c_addr_alias = m_ird_map.GetAlias(sub_msg.i2c_address);
+			}
 		}
 		// -----------------------------------------------------------------------
 		private ValueMessage GetValueMsgBackend(IrdTraceValueData data)
 		{
-			throw new NotImplementedException();
+			ValueMessage result = new ValueMessage();
+
+			GetI2cAddressOfValueMsg(data, result);
+
+			result.status = "OK";
+
+			switch (data.direction)
+			{
+				case IrdTraceValueData.Direction.DIRECTION_TX:
+				{
+					result.direction = "TX";
+					break;
+				}
+				case IrdTraceValueData.Direction.DIRECTION_RX:
+				{
+					result.direction = "RX";
+					break;
+				}
+			}
+
+			result.name = data.name;
+
+			// The unit follows the value after a space, e.g. "-2 C".
+			if (data.unit.Length > 0)
+				result.value = data.value_complete + " " + data.unit;
+			else
+				result.value = data.value_complete;
+
+			if (data.value_out_of_range)
+				result.out_of_range = "Out of Range";
+			else
+				result.out_of_range = "";
+
+			result.registers = data.registers;
+
+			return(result);
 		}
 		// -----------------------------------------------------------------------
 		private string GetDataOfRawSubMsg(ParsedTraceData sub_msg)

@@ -550,36 +550,194 @@ namespace brabevex.I2cApi.DotNet
 
 		}
 
+		private object InvolvedRegister(uint reg, uint start_byte, uint start_bit, uint end_byte, uint end_bit)
+		{
+			// Register and bit range as text, e.g. "0x01: 0.0-1.7" for bytes 0 to 1 of register 0x01.
+			return "0x" + reg.ToString("X2") + ": " + start_byte.ToString() + "." + start_bit.ToString() + "-" +
+				end_byte.ToString() + "." + end_bit.ToString();
+		}
+
+		/// <summary>
+		/// The bits of all sources, the first source's lowest bit as bit 0, read as a number.
+		/// Its text is the number less the value's offset; a signed value is first taken as two's
+		/// complement of its bits, a BCD value is decoded after the offset.
+		/// </summary>
+		private IrdTraceValueDataBase InterpretRegistersAsUInt32Result(Sources srcs)
+		{
+			IrdTraceValueData result = InterpretRegistersAsCommonResult(srcs);
+			IrdTraceRegisterData source_reg = null;
+			uint value = 0;
+			int value_size_bit = 0;
+			long value_signed;
+
+			for (int j = 0; j < srcs.value.sources.Count; j++)
+			{
+				uint start_bit;
+				uint end_bit = 0;
+				IrdDevice.Value.Source idx_source = srcs.value.sources[j] as IrdDevice.Value.Source;
+
+				// get the register
+				int find_address;
+				for (find_address = 0; find_address < srcs.registers.Count; find_address++)
+				{
+					source_reg = srcs.registers[find_address] as IrdTraceRegisterData;
+					if (string.Compare(idx_source.reg, source_reg.reg_ird.id) == 0)
+						break;
+				}
+				if (find_address == srcs.registers.Count)
+				{
+					// a source register is missing in this message
+					return new IrdTraceValueError(IrdTraceValueError.Error.ERROR_VALUE_INCOMPLETE, result.i2c_address);
+				}
+
+				// The last byte is capped as in InterpretRegistersAsString.
+				uint end_idx = idx_source.stop_byte;
+				switch (source_reg.reg_ird.format)
+				{
+					case IrdDevice.Register.Format.QUICK_CMD:
+					case IrdDevice.Register.Format.EMPTY:
+						end_idx = uint.MaxValue;
+						break;
+
+					case IrdDevice.Register.Format.BYTE:
+						end_idx = System.Math.Min(end_idx, 0);
+						break;
+
+					case IrdDevice.Register.Format.WORD:
+						end_idx = System.Math.Min(end_idx, 1);
+						break;
+
+					case IrdDevice.Register.Format.DWORD:
+						end_idx = System.Math.Min(end_idx, 3);
+						break;
+
+					case IrdDevice.Register.Format.SMB_BLOCK:
+						end_idx = System.Math.Min(end_idx, (uint)(source_reg.data.Count - 1));
+						break;
+				}
+
+				for (uint idx = idx_source.start_byte; idx <= end_idx; idx++)
+				{
+					if (idx > idx_source.start_byte)
+						start_bit = 0;
+					else
+						start_bit = idx_source.start_bit;
+
+					if (idx >= end_idx)
+						end_bit = System.Math.Min(idx_source.stop_bit, 7);
+					else
+						end_bit = 7;
+
+					if (idx >= source_reg.data.Count)
+					{
+						// the register holds fewer bytes than the value needs
+						return new IrdTraceValueError(IrdTraceValueError.Error.ERROR_VALUE_INCOMPLETE, result.i2c_address);
+					}
+
+					byte reg_byte = source_reg.data[(int)idx];
+					for (uint j_bit = start_bit; j_bit <= end_bit; j_bit++, value_size_bit++)
+					{
+						if (value_size_bit < 32)
+							value |= (uint)((reg_byte >> (byte)j_bit) & 0x01) << value_size_bit;
+					}
+				}
+				result.registers.Add(InvolvedRegister(source_reg.reg, idx_source.start_byte, idx_source.start_bit, end_idx, end_bit));
+			}
+
+			value_signed = value;
+			if (srcs.value.signed_value == true && value_size_bit > 0 && value_size_bit <= 32 &&
+				((value >> (value_size_bit - 1)) & 0x01) == 0x01)
+			{
+				value_signed = (long)value - (1L << value_size_bit);
+			}
+			value_signed -= srcs.value.offset;
+			if (srcs.value.bcd == true)
+			{
+				value_signed = DecodeBcd((uint)value_signed);
+			}
+
+			result.value_raw = value;
+			result.value_string = value_signed.ToString(m_culture);
+			result.value_complete = result.value_string;
+			if (srcs.value.unit != null)
+				result.unit = srcs.value.unit;
+			return result;
+		}
+
+		private IrdTraceValueDataBase InterpretRegistersAsStringResult(Sources srcs)
+		{
+			IrdTraceValueData result = InterpretRegistersAsCommonResult(srcs);
+			IrdDevice.TypeString type_string = srcs.type as IrdDevice.TypeString;
+			bool data_complete;
+
+			string value = InterpretRegistersAsString(srcs, out data_complete, result.registers);
+			if (data_complete == false)
+			{
+				return new IrdTraceValueError(IrdTraceValueError.Error.ERROR_VALUE_INCOMPLETE, result.i2c_address);
+			}
+
+			result.value_raw = value;
+			result.value_string = value;
+			result.value_complete = value;
+			// A string longer than its type allows is out of range.
+			result.value_out_of_range = value.Length > type_string.max_length;
+			return result;
+		}
+
+		private IrdTraceValueDataBase InterpretRegistersAsArrayResult(Sources srcs)
+		{
+			IrdTraceValueData result = InterpretRegistersAsCommonResult(srcs);
+			IrdDevice.TypeArray type_array = srcs.type as IrdDevice.TypeArray;
+			bool data_complete;
+
+			ArrayListByte value = InterpretRegistersAsArray(srcs, out data_complete, result.registers);
+			if (data_complete == false)
+			{
+				return new IrdTraceValueError(IrdTraceValueError.Error.ERROR_VALUE_INCOMPLETE, result.i2c_address);
+			}
+
+			// The elements as hex bytes, space-separated, e.g. "12 AB".
+			StringBuilder text = new StringBuilder();
+			for (int i = 0; i < value.Count; i++)
+			{
+				if (i > 0)
+					text.Append(" ");
+				text.Append(value[i].ToString("X2"));
+			}
+
+			result.value_raw = value;
+			result.value_string = text.ToString();
+			result.value_complete = result.value_string;
+			// An array with more elements than its type allows is out of range.
+			result.value_out_of_range = value.Count > type_array.length;
+			return result;
+		}
+
+		/// <summary>
+		/// A character: the bits of the value's element width, less the offset.
+		/// </summary>
+		private IrdTraceValueDataBase InterpretRegistersAsAsciiResult(Sources srcs)
+		{
+			IrdTraceValueData result = InterpretRegistersAsCommonResult(srcs);
+			bool data_complete;
+
+			string value = InterpretRegistersAsString(srcs, out data_complete, result.registers);
+			if (data_complete == false)
+			{
+				return new IrdTraceValueError(IrdTraceValueError.Error.ERROR_VALUE_INCOMPLETE, result.i2c_address);
+			}
+
+			result.value_raw = value;
+			result.value_string = value;
+			result.value_complete = value;
+			return result;
+		}
+
 		/// <summary>
 		/// This is fore source merges from different registers...
 		/// 
 		/// The content will be decoded as it's i2c.ird file describes it.
 		/// </summary>
-		private object InvolvedRegister(uint reg, uint start_byte, uint start_bit, uint end_byte, uint end_bit)
-		{
-			throw new NotImplementedException();
-		}
-
-		private IrdTraceValueDataBase InterpretRegistersAsUInt32Result(Sources srcs)
-		{
-			throw new NotImplementedException();
-		}
-
-		private IrdTraceValueDataBase InterpretRegistersAsStringResult(Sources srcs)
-		{
-			throw new NotImplementedException();
-		}
-
-		private IrdTraceValueDataBase InterpretRegistersAsArrayResult(Sources srcs)
-		{
-			throw new NotImplementedException();
-		}
-
-		private IrdTraceValueDataBase InterpretRegistersAsAsciiResult(Sources srcs)
-		{
-			throw new NotImplementedException();
-		}
-
 		private sealed class Sources
 		{
 			public IrdDevice.Value value = null;

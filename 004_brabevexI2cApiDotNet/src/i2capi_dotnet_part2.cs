@@ -220,17 +220,180 @@ namespace brabevex.I2cApi.DotNet
     /// </summary>
     public IrdTraceRegisterDataContainer Parse(int combined_msg_index)
     {
-      throw new NotImplementedException();
+      return ParseBackend(combined_msg_index);
     }
 
-    private void ParseTxSubmessage(ParsedTraceData ptd, ArrayList result)
+    /// <summary>
+    /// A write: a send byte, or the sub-address (which sets the device's register pointer)
+    /// followed by the data of the registers from there on. With a null result list the part
+    /// is only replayed to follow the register pointer.
+    /// </summary>
+    private unsafe void ParseTxSubmessage(ParsedTraceData ptd, ArrayList result)
     {
-      throw new NotImplementedException();
+      IrdDevice ird;
+      int current_msg_data_pos = 0;
+      uint reg;
+
+      ird = GetIrdDevice(m_ird_map, ptd);
+
+      if (IsSendReceiveByte(ptd, ird) == true)
+      {
+        ParseSendReceiveByte(ptd, ird, IrdTraceRegisterData.Direction.DIRECTION_TX, result);
+        return;
+      }
+
+      reg = ParseRegister(ptd, ird, &current_msg_data_pos);
+      m_current_reg[ptd.i2c_address] = reg;
+
+      ParseRegisters(ptd, ird, reg, current_msg_data_pos, IrdTraceRegisterData.Direction.DIRECTION_TX, result);
     }
 
+    /// <summary>
+    /// A read: a receive byte, or the data of the registers from the device's register pointer
+    /// on. An unknown pointer is searched in the earlier messages to this address.
+    /// </summary>
     private void ParseRxSubmessage(ParsedTraceData ptd, ArrayList result, int combined_msg_index)
     {
-      throw new NotImplementedException();
+      IrdDevice ird;
+
+      ird = GetIrdDevice(m_ird_map, ptd);
+
+      if (IsSendReceiveByte(ptd, ird) == true)
+      {
+        ParseSendReceiveByte(ptd, ird, IrdTraceRegisterData.Direction.DIRECTION_RX, result);
+        return;
+      }
+
+      // A replay (index -1) does not search again, so the search never recurses.
+      if (!m_current_reg.Contains(ptd.i2c_address) && combined_msg_index >= 0)
+      {
+        SearchAddrPointer(combined_msg_index, ptd.i2c_address);
+      }
+      if (!m_current_reg.Contains(ptd.i2c_address))
+      {
+        throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_SUB_ADDR_UNKNOWN, ptd.i2c_address);
+      }
+
+      ParseRegisters(ptd, ird, (uint)m_current_reg[ptd.i2c_address], 0, IrdTraceRegisterData.Direction.DIRECTION_RX, result);
+    }
+
+    /// <summary>
+    /// Splits the data from current_msg_data_pos on into the registers from reg on. Only a
+    /// device with auto-increment takes more than one register, and its pointer moves on by
+    /// the bytes of each register.
+    /// </summary>
+    private unsafe void ParseRegisters(ParsedTraceData ptd, IrdDevice ird, uint reg, int current_msg_data_pos,
+                                       IrdTraceRegisterData.Direction direction, ArrayList result)
+    {
+      IrdTraceRegisterData trd;
+      int start_pos;
+      bool first = true;
+
+      while (current_msg_data_pos < ptd.data.Count)
+      {
+        if (first == false && ird.auto_increment == false)
+        {
+          throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_ADDITIONAL_DATA, ptd.i2c_address);
+        }
+
+        trd = new IrdTraceRegisterData();
+        trd.i2c_address = ptd.i2c_address;
+        trd.direction = direction;
+        trd.reg = reg;
+        trd.reg_ird = FindRegister(ird, reg, direction == IrdTraceRegisterData.Direction.DIRECTION_TX);
+        if (trd.reg_ird == null)
+        {
+          throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_SUB_ADDR_INVALID, ptd.i2c_address);
+        }
+
+        start_pos = current_msg_data_pos;
+        ParseData(ptd, trd, &current_msg_data_pos);
+        // A register format without data bytes cannot take the bytes left.
+        if (current_msg_data_pos == start_pos)
+        {
+          throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_ADDITIONAL_DATA, ptd.i2c_address);
+        }
+
+        if (result != null)
+        {
+          result.Add(trd);
+        }
+
+        if (ird.auto_increment == true)
+        {
+          reg += (uint)(current_msg_data_pos - start_pos);
+          m_current_reg[ptd.i2c_address] = reg;
+        }
+        first = false;
+      }
+    }
+
+    private void ParseSendReceiveByte(ParsedTraceData ptd, IrdDevice ird, IrdTraceRegisterData.Direction direction, ArrayList result)
+    {
+      IrdTraceRegisterData trd = new IrdTraceRegisterData();
+
+      // The register has no sub-address: its one byte is the data.
+      trd.i2c_address = ptd.i2c_address;
+      trd.direction = direction;
+      trd.reg = 0;
+      trd.reg_ird = ird.GetSendReceiveByteRegister();
+      trd.data.Add(ptd.data[0]);
+      trd.data_ok = ptd.NumberOfAckDataBytes > 0;
+
+      if (result != null)
+      {
+        result.Add(trd);
+      }
+    }
+
+    /// <summary>
+    /// The description of the device a part addresses. A missing or not acknowledged address
+    /// gives ERROR_I2C_ADDRESS, an address without IRD file ERROR_IRD_DESCRIPTION_NA.
+    /// </summary>
+    internal static IrdDevice GetIrdDevice(IrdMap ird_map, ParsedTraceData ptd)
+    {
+      IrdDevice ird;
+
+      if (ptd.i2c_address_status == ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NOT_AVAILABLE)
+      {
+        throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_I2C_ADDRESS, null);
+      }
+      if (ptd.i2c_address_status != ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_OK)
+      {
+        throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_I2C_ADDRESS, ptd.i2c_address);
+      }
+
+      if (!ird_map.Contains(ptd.i2c_address))
+      {
+        throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_IRD_DESCRIPTION_NA, ptd.i2c_address);
+      }
+
+      ird = ird_map.GetIrdDevice(ptd.i2c_address);
+      if (ird == null)
+      {
+        throw new IrdTraceRegisterError(IrdTraceRegisterError.Error.ERROR_IRD_DESCRIPTION_NA, ptd.i2c_address);
+      }
+      return ird;
+    }
+
+    /// <summary>
+    /// The register with the given sub-address (or SMBus command code) for writing or for
+    /// reading, or null.
+    /// </summary>
+    internal static IrdDevice.Register FindRegister(IrdDevice ird, uint reg, bool write)
+    {
+      foreach (IrdDevice.Register reg_ird in ird.registers.Values)
+      {
+        if (write == true && reg_ird.sub_addr_write_available == true && reg_ird.sub_addr_write == reg)
+        {
+          return reg_ird;
+        }
+        if (write == false && reg_ird.sub_addr_read_available == true && reg_ird.sub_addr_read == reg)
+        {
+          return reg_ird;
+        }
+      }
+      return null;
     }
 
     private IrdTraceRegisterDataContainer ParseBackend(int combined_msg_index)
@@ -451,8 +614,8 @@ namespace brabevex.I2cApi.DotNet
         triacer_data_lst = m_msgs.GetCompleteMessage(i);
         for (int j = 0; j < triacer_data_lst.Count; j++)
         {
-          ptd = (ParsedTraceData)triacer_data_lst[j];
-          if (ptd.i2c_address == i2c_addr)
+          ptd = triacer_data_lst[j] as ParsedTraceData;
+          if (ptd != null && ptd.i2c_address == i2c_addr)
           {
             found = true;
             break;
@@ -473,8 +636,8 @@ namespace brabevex.I2cApi.DotNet
           triacer_data_lst = m_msgs.GetCompleteMessage(k);
           for (int j = 0; j < triacer_data_lst.Count; j++)
           {
-            ptd = (ParsedTraceData)triacer_data_lst[j];
-            if (ptd.i2c_address == i2c_addr)
+            ptd = triacer_data_lst[j] as ParsedTraceData;
+            if (ptd != null && ptd.i2c_address == i2c_addr)
             {
               try
               {
