@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Threading.Tasks;
 using brabevex.I2cApi.DotNet;
 using brabevex.I2cApiLabview;
 using Xunit;
@@ -51,6 +52,10 @@ public class LabviewTests
 			LabviewException e = Assert.Throws<LabviewException>(() => lv.Open(brabevex.I2cApiLabview.BoardType.DUMMY, 1, "127.0.0.1", Board.GetSchedulerIpPort(), "", LptPort.OFF));
 			Assert.Equal("This I2C board does not have a Labview license.", e.Message);
 			Assert.False(lv.IsOpen);
+			// going on after the refusal reaches no board
+			Assert.Equal("The board is not open.", Assert.Throws<LabviewException>(() => lv.Master(0x50, false, true, new byte[] { 0x00, 0xAB }, false, 0, 0, 0)).Message);
+			Assert.Throws<LabviewException>(() => lv.Tracer(true));
+			Assert.Throws<LabviewException>(() => lv.Adc(400000, 0, false, false, false, false, false, false, false));
 			// an error of the library comes back as a LabviewException too
 			e = Assert.Throws<LabviewException>(() => lv.Open(brabevex.I2cApiLabview.BoardType.TRACII_XL, 1, "127.0.0.1", Board.GetSchedulerIpPort(), "", LptPort.LPT1));
 			Assert.Contains("TRACII_XL", e.Message);
@@ -83,6 +88,27 @@ public class LabviewTests
 		Assert.False(board.IsOpen);
 		Assert.Equal("The Labview interface has been closed.", Assert.Throws<LabviewException>(() => lv.Master(0x50, false, false, null, true, 1, 0, 0)).Message);
 		Assert.Throws<LabviewException>(() => lv.Close());
+	}
+
+	[Fact]
+	public async Task TwoCallersAtOnceAreServedInTurn()
+	{
+		Board board;
+		Labview lv = OpenBehindCheck(out board);
+		try {
+			// each caller writes and reads back its own byte of the slave's RAM
+			Action<byte> caller = pointer => {
+				for (int i = 0; i < 200; i++) {
+					lv.Master(0x50, false, true, new byte[] { pointer, (byte)i }, false, 0, 0, 0);
+					Assert.Equal(new byte[] { (byte)i }, lv.Master(0x50, false, true, new byte[] { pointer }, true, 1, 0, 0));
+				}
+			};
+			Task both = Task.WhenAll(Task.Run(() => caller(0x10)), Task.Run(() => caller(0x20)));
+			Assert.Same(both, await Task.WhenAny(both, Task.Delay(30000)));
+			await both;
+		} finally {
+			lv.Close();
+		}
 	}
 
 	[Fact]

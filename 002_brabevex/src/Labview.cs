@@ -338,19 +338,22 @@ namespace brabevex {
 
             /// <summary>
             /// Hands the task to the worker thread and waits until it is done; an error of the
-            /// worker is raised again here, on the caller's thread.
+            /// worker is raised again here, on the caller's thread. Callers on other threads wait
+            /// their turn, so one task at a time is in flight.
             /// </summary>
             private void ExecuteTask(Object task) {
-                if (this.m_thread == null) {
-                    throw new LabviewException("The Labview interface has been closed.");
-                }
+                lock (this.m_event_request) {
+                    if (this.m_thread == null) {
+                        throw new LabviewException("The Labview interface has been closed.");
+                    }
 
-                this.m_task = task;
-                this.m_event_request.Set();
-                this.m_event_finished.WaitOne();
+                    this.m_task = task;
+                    this.m_event_request.Set();
+                    this.m_event_finished.WaitOne();
 
-                if (this.m_exception != null) {
-                    throw this.m_exception;
+                    if (this.m_exception != null) {
+                        throw this.m_exception;
+                    }
                 }
             }
 

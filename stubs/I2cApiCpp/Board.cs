@@ -119,6 +119,16 @@ namespace brabevex.I2cApi.Cpp
       get { return m_open; }
     }
 
+    /// <summary>
+    /// A closed board carries out nothing: a transfer, switching the tracer on or starting the
+    /// ADC throws.
+    /// </summary>
+    internal void CheckOpen()
+    {
+      if (!m_open)
+        throw new InvalidOperationException("The board is not open.");
+    }
+
     public SHardwareInfo HardwareInfo
     {
       get
@@ -171,6 +181,7 @@ namespace brabevex.I2cApi.Cpp
     public void MasterTransfer(ushort address, bool ten_bit_address, byte[] tx, int rx_count,
                                out uint tx_acked, out byte[] rx)
     {
+      CheckOpen();
       tx_acked = 0;
       rx = new byte[0];
       byte ten_bit_header = (byte)(0xF0 | ((address >> 7) & 0x06));
@@ -226,7 +237,12 @@ namespace brabevex.I2cApi.Cpp
     public bool TracerEnabled
     {
       get { return m_bus.TracerEnabled; }
-      set { m_bus.TracerEnabled = value; }
+      set
+      {
+        if (value)
+          CheckOpen();
+        m_bus.TracerEnabled = value;
+      }
     }
 
     /// <summary>
@@ -252,6 +268,7 @@ namespace brabevex.I2cApi.Cpp
     /// </summary>
     public void AdcStart()
     {
+      CheckOpen();
       m_adc->Sample(m_bus.LastRecord);
     }
 

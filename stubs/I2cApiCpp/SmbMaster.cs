@@ -122,6 +122,7 @@ namespace brabevex.I2cApi.Cpp
     /// </summary>
     private SmbStatus Transfer(byte address, byte[] tx, int rx_count, bool pec, out byte[] rx)
     {
+      m_board.CheckOpen();
       CBus bus = m_board.Bus;
       SmbStatus status = SmbStatus.SMB_OK;
       rx = null;
