@@ -131,7 +131,7 @@ public class EdidTests
 		video.AnalogDigitalSignalLevel = VideoInputDefinitionData.AnalogDigitalSignalLevelEnum.DIGITAL;
 		video.VesaDFP = true;
 		v.MaxHorizontalImageSize = 60;
-		v.DisplayTransferCharacteristic = 2.2;
+		v.DisplayTransferCharacteristic = 2.3;
 		v.FeatureSupport.DisplayType = FeatureSupportData.DisplayTypeEnum.NON_RGB_COLOR;
 		v.FeatureSupport.Standby = true;
 		v.FeatureSupport.DefaultGTF = true;
@@ -168,7 +168,8 @@ public class EdidTests
 			sum += raw[i];
 		Assert.Equal(0, sum);
 		Assert.True(v.IsChecksumOk);
-		// EDID layout: feature byte 0x18, pixel clock LSB first, the 12-bit widths' high nibbles.
+		// EDID layout: gamma byte 0x17, feature byte 0x18, pixel clock LSB first, the 12-bit widths' high nibbles.
+		Assert.Equal(130, raw[0x17]);
 		Assert.Equal(0x91, raw[0x18]);
 		Assert.Equal(new byte[] { 0x02, 0x3A, 0x80, 0x18, 0x71, 0x38, 0x2D, 0x40, 0x58, 0x2C, 0x45, 0x88 },
 			new ArraySegment<byte>(raw.ByteArray, 0x36, 12));
@@ -183,7 +184,7 @@ public class EdidTests
 		Assert.Equal(VideoInputDefinitionData.AnalogDigitalSignalLevelEnum.DIGITAL, p.VideoInputDefinition.AnalogDigitalSignalLevel);
 		Assert.True(p.VideoInputDefinition.VesaDFP);
 		Assert.Equal(60, p.MaxHorizontalImageSize);
-		Assert.Equal(2.2, p.DisplayTransferCharacteristic, 6);
+		Assert.Equal(2.3, p.DisplayTransferCharacteristic);
 		Assert.Equal(FeatureSupportData.DisplayTypeEnum.NON_RGB_COLOR, p.FeatureSupport.DisplayType);
 		Assert.True(p.FeatureSupport.Standby && p.FeatureSupport.DefaultGTF && !p.FeatureSupport.Suspend);
 		Assert.Equal(0.6396484375, p.RedX);

@@ -238,6 +238,26 @@ public class TraceTests
 	}
 
 	[Fact]
+	public void ATraceCutAfterATenBitHeaderByteParsesWithWhatIsThere()
+	{
+		// acknowledged: the second address byte is still to come
+		Trace t = new Trace();
+		t.S().B(0xF2);
+		ParsedTraceData a = (ParsedTraceData)new ParsedTracerMessageList(t.List, 4)[0];
+		Assert.Equal(ParsedTraceData.DataDirection.DIRECTION_TX, a.data_direction);
+		Assert.Equal(ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NOT_AVAILABLE, a.i2c_address_status);
+		t.List.Dispose();
+
+		// not acknowledged: the high bits of the address are known
+		t = new Trace();
+		t.S().B(0xF2, false);
+		ParsedTraceData n = (ParsedTraceData)new ParsedTracerMessageList(t.List, 4)[0];
+		Assert.Equal(new I2cAddress(0x100, true), n.i2c_address);
+		Assert.Equal(ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NACK_10BIT, n.i2c_address_status);
+		t.List.Dispose();
+	}
+
+	[Fact]
 	public void FormatterColumnsOfNackTenBitErrorAndHsParts()
 	{
 		Trace t = Rich();

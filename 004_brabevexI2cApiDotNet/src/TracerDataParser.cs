@@ -148,8 +148,8 @@ namespace brabevex.I2cApi.DotNet
 				// first data byte and second data byte (handle also PMBus)
 				// note: we take the WRITE/READ byte because we maybe have a repeated start
 				if (m_msgs[pos].type         != TracerMessageType.MSG_FRAME_START) continue;
-				// pos+1 and pos+2 are read without a bounds check against LastElementIndex.
-				if (m_msgs[pos+1].type       != TracerMessageType.MSG_FRAME_DATA) continue;
+				// a live trace can end inside the header: what the list does not hold is not there
+				if (pos+1 > m_msgs.LastElementIndex || m_msgs[pos+1].type != TracerMessageType.MSG_FRAME_DATA) continue;
 
 				byte first_data_byte = m_msgs[pos+1].data.data;
 
@@ -167,6 +167,8 @@ namespace brabevex.I2cApi.DotNet
 					addr.SetAddress((ushort)((first_data_byte & 0x06) << 7), true);
 					status = ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NACK_10BIT;
 				}
+
+				if (pos+2 > m_msgs.LastElementIndex) continue;
 
 				TracerMessage msg = m_msgs[pos+2];
 

@@ -289,12 +289,11 @@ namespace brabevex.I2cStudio
 					return;
 				}
 
-				// Stored as gamma × 100 − 100. Example: 2.2 gives 120; 3.54 gives 254. The cast
-				// truncates, so floating-point error can round down by one step.
+				// Stored as gamma × 100 − 100, rounded. Example: 2.2 gives 120; 3.54 gives 254.
 				if (value < 1.0 || value > 3.54)
 					throw new System.ArgumentException();
 
-				m_data[23] = (byte)((value * 100) - 100.0);
+				m_data[23] = (byte)Math.Round((value * 100) - 100.0);
 			}
 		}
 
