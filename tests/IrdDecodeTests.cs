@@ -374,4 +374,20 @@ public class IrdDecodeTests
 		             new[] { raw(0, 0), raw(0, 1), raw(1, 0) });
 		list.Dispose();
 	}
+
+	[Fact]
+	public void TheDecodeCacheKeepsWhatIsLookedUpAndShrinksToItsLimit()
+	{
+		Cache c = new Cache();
+		c.Limit = 2;
+		c.Add("a", 1);
+		c.Add("b", 2);
+		Assert.Equal(1, c.GetItem("a"));	// a lookup at the limit evicts nothing
+		Assert.Equal(2, c.GetItem("b"));
+		c.Limit = 5;
+		foreach (string k in new[] { "c", "d", "e" })
+			c.Add(k, k);
+		c.Limit = 2;
+		Assert.Equal(new[] { "d", "e" }, new[] { "a", "b", "c", "d", "e" }.Where(k => c.GetItem(k) != null).ToArray());
+	}
 }

@@ -106,6 +106,13 @@ public class IrdTests
 		copy.OnMappingChanged += () => copy_changes++;
 		copy.Serialization = new BinaryFormatter().Deserialize(stream) as IrdMap.SerializationData;
 		Assert.Equal(1, copy_changes);
+		// a binder re-maps its own type only; the lists and addresses bind as usual
+		foreach (System.Runtime.Serialization.SerializationBinder binder in new System.Runtime.Serialization.SerializationBinder[] { new IrdMap.SerializationData(), new I2cAddress() }) {
+			stream.Position = 0;
+			BinaryFormatter bound = new BinaryFormatter();
+			bound.Binder = binder;
+			Assert.Equal(2, ((IrdMap.SerializationData)bound.Deserialize(stream)).m_i2c_addresses.Count);
+		}
 		Assert.Equal("sensor", copy.GetAlias(a51));
 		Assert.Equal(Data("i2c_device.ird"), copy.GetIrdFile(a50));
 		Assert.Equal("SMBDEV", copy.GetIrdDevice(a51).name);

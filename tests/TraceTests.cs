@@ -238,7 +238,7 @@ public class TraceTests
 	}
 
 	[Fact]
-	public void ATraceCutAfterATenBitHeaderByteParsesWithWhatIsThere()
+	public void TenBitHeadersThatEndEarlyKeepWhatTheyShow()
 	{
 		// acknowledged: the second address byte is still to come
 		Trace t = new Trace();
@@ -254,6 +254,14 @@ public class TraceTests
 		ParsedTraceData n = (ParsedTraceData)new ParsedTracerMessageList(t.List, 4)[0];
 		Assert.Equal(new I2cAddress(0x100, true), n.i2c_address);
 		Assert.Equal(ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NACK_10BIT, n.i2c_address_status);
+		t.List.Dispose();
+
+		// refused after a repeated start: the earlier part's header is not this one's
+		t = new Trace();
+		t.S().B(0xF2).B(0x23).S().B(0xF2, false).P();
+		ParsedTraceData r = (ParsedTraceData)new ParsedTracerMessageList(t.List, 4)[1];
+		Assert.Equal(new I2cAddress(0x100, true), r.i2c_address);
+		Assert.Equal(ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NACK_10BIT, r.i2c_address_status);
 		t.List.Dispose();
 	}
 
@@ -291,6 +299,14 @@ public class TraceTests
 		TracerMessageList l = t.List;
 		Assert.Equal(3, l[11000UL]);	// between stamps: the message before
 		Assert.Equal(0, l[0UL]);
+		Trace u = new Trace();
+		u.S();
+		u.Time = ulong.MaxValue;	// a message without time is stepped over
+		u.B(1);
+		u.Time = 20;
+		u.P();
+		Assert.Equal(2, u.List[30UL]);
+		u.List.Dispose();
 
 		l.Remove(2);
 		Assert.Equal(2, l.FirstElementIndex);

@@ -89,15 +89,16 @@ public sealed partial class BoardRemote {
 	/// <param name="status">List to be filled in, object type <see cref="System.Boolean"/>.</param>
 	public void AreBoardsAvailable(ArrayList boards, ArrayList status) {
 		Board board_tmp = null;
+		ushort port_tmp = 0;
 		status.Clear();
 
 		for (int n = 0; n < boards.Count; ++n) {
 			bool p = false;
 			HardwareInfo board = boards[n] as HardwareInfo;
-			// One temporary board is reused while consecutive entries share an address, so sorting
-			// the input by address saves connections.
+			// One temporary board is reused while consecutive entries share an address and port, so
+			// sorting the input by address saves connections.
 			if (board_tmp != null) {
-				if (string.Compare(board.ip_address, board_tmp.SchedulerIpAddress) != 0) {
+				if (string.Compare(board.ip_address, board_tmp.SchedulerIpAddress) != 0 || board.ip_port != port_tmp) {
 					board_tmp.Dispose();
 					board_tmp = null;
 				}
@@ -108,6 +109,7 @@ public sealed partial class BoardRemote {
 				// unavailable.
 				try {
 					board_tmp = CreateBoard(board.ip_address, board.ip_port, board.dns_name);
+					port_tmp = board.ip_port;
 				} catch (Exception) {
 				}
 			}

@@ -68,8 +68,9 @@ public sealed partial class I2cAddress : SerializationBinder, ICloneable, ISeria
 	/// For internal use.
 	/// </summary>
 	public override Type BindToType(String assembly_name, String type_name) {
-		// Every type name resolves to I2cAddress, whatever the stream names.
-		return GetType();
+		// The I2cAddress type name resolves to I2cAddress, whatever assembly the stream names;
+		// other types bind as usual (null).
+		return type_name == GetType().FullName ? GetType() : null;
 	}
 
 	/// <summary>

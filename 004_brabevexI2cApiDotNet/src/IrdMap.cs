@@ -128,7 +128,8 @@ namespace brabevex.I2cApi.DotNet
       // function here.
       public override Type BindToType(string assembly_name, string type_name)
       {
-        return GetType();
+        // only this type is re-mapped; lists and addresses bind as usual (null)
+        return type_name == GetType().FullName ? GetType() : null;
       }
     }
 
@@ -538,11 +539,12 @@ namespace brabevex.I2cApi.DotNet
         {
           old_length = m_map.Count;
           
-          m_map.Clear();
-          m_i2c_addr = null;
-          
+          // lists of unequal length are refused before the map is touched
           if(value.m_i2c_addresses.Count != value.m_alias_names.Count) return;
           if(value.m_i2c_addresses.Count != value.m_ird_files.Count) return;
+
+          m_map.Clear();
+          m_i2c_addr = null;
 
           m_send_event = false;
 

@@ -133,6 +133,8 @@ namespace brabevex.I2cApi.DotNet
 				do
 				{
 					IrdDevice.Register register = ird_device.registers[enumerator.Key] as IrdDevice.Register;
+					// EMPTY and DWORD registers get no message of their own
+					smb_msg = null;
 					switch (register.format)
 					{
 						case IrdDevice.Register.Format.QUICK_CMD:

@@ -744,10 +744,16 @@ namespace brabevex.I2cApi.DotNet
 
       // Now that it is sure that this is an encrypted file ...
       if(crypt_key == null)
+      {
+        fs.Close();
         throw new ExceptionIrdReader("This IRD file is encrypted. Please specify a decryption key.");
+      }
 
       if(crypt_key.Length != 24)
+      {
+        fs.Close();
         throw new ExceptionIrdReader("The decryption key must have a length of 24 bytes.");
+      }
       
       TripleDES des = TripleDES.Create();
 
@@ -755,6 +761,8 @@ namespace brabevex.I2cApi.DotNet
       des.IV = defaultIV;
         
       CryptoStream cs = new CryptoStream(fs, des.CreateDecryptor(), CryptoStreamMode.Read);
+      // the decryptor keeps its own key and vector
+      des.Clear();
         
       // cs is used by the caller to call Close() on ...
       m_raw_fs = fs;

@@ -29,12 +29,12 @@ namespace brabevex.I2cApi.DotNet
     }
 
     /// <summary>
-    /// Hands out the next recency stamp. Once the counter has wrapped round to -1, the cache is
+    /// Hands out the next recency stamp. Once the counter has reached Int32.MaxValue, the cache is
     /// emptied and counting restarts at 0, so stale high stamps never outrank new low ones.
     /// </summary>
     private void IncrementLiveCnt()
     {
-      if (m_live_cnt == -1)
+      if (m_live_cnt == Int32.MaxValue)
       {
         m_live_cnt = 0;
         m_cache.Clear();

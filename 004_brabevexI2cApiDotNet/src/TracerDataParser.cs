@@ -166,6 +166,8 @@ namespace brabevex.I2cApi.DotNet
 					// 0x06 shifted left by 7 give bits 8..9. For example, 0xF6 gives 0x300.
 					addr.SetAddress((ushort)((first_data_byte & 0x06) << 7), true);
 					status = ParsedTraceData.I2cAddressStatus.I2C_ADDRESS_NACK_10BIT;
+					// no second byte follows the refused one: an earlier header is not this one's
+					if (pos+2 > m_msgs.LastElementIndex || m_msgs[pos+2].type != TracerMessageType.MSG_FRAME_DATA) break;
 				}
 
 				if (pos+2 > m_msgs.LastElementIndex) continue;

@@ -245,7 +245,7 @@ namespace brabevex.I2cApi.DotNet
               mid_msg = get_Item(mid);
               if (mid == last)
               {
-                if (mid_msg.timestamp == timestamp)
+                if (mid_msg.timestamp <= timestamp)
                   return last;
                 else
                   return first;

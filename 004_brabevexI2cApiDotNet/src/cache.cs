@@ -40,7 +40,7 @@ internal sealed class Cache {
 			if (value < 2)
 				throw new ArgumentOutOfRangeException();
 			m_limit = value;
-			LimitSize();
+			LimitSize(0);
 		}
 	}
 
@@ -59,9 +59,9 @@ internal sealed class Cache {
 			m_live_cnt = 0;
 			m_values.Clear();
 		} else {
-			// Evicts at most one entry before inserting, so a cache at its limit stays at its
-			// limit. A duplicate key still makes Hashtable.Add throw after that eviction.
-			LimitSize();
+			// Evicts down to one below the limit before inserting, so a cache at its limit stays at
+			// its limit. A duplicate key still makes Hashtable.Add throw after that eviction.
+			LimitSize(1);
 		}
 
 		Value v = new Value();
@@ -81,7 +81,7 @@ internal sealed class Cache {
 			m_live_cnt = 0;
 			m_values.Clear();
 		} else {
-			LimitSize();
+			LimitSize(0);
 		}
 		// A missing key returns null, the same as a stored null value.
 		Value v = (Value)m_values[key];
@@ -100,25 +100,24 @@ internal sealed class Cache {
 		m_live_cnt = 0;
 	}
 
-	private void LimitSize() {
-		// Scans every entry linearly, removing the one with the smallest counter and nothing when
-		// the cache is below its limit.
-		if (m_values.Count < m_limit)
-			return;
+	private void LimitSize(int room) {
+		// Scans every entry linearly, removing the one with the smallest counter, until room more
+		// entries fit within the limit; nothing is removed when they already fit.
+		while (m_values.Count + room > m_limit) {
+			Object delete_key = null;
+			int min_live_cnt = int.MaxValue;
 
-		Object delete_key = null;
-		int min_live_cnt = int.MaxValue;
-
-		foreach (DictionaryEntry d in m_values) {
-			Value v = (Value)d.Value;
-			if (v.live_cnt < min_live_cnt) {
-				min_live_cnt = v.live_cnt;
-				delete_key = d.Key;
+			foreach (DictionaryEntry d in m_values) {
+				Value v = (Value)d.Value;
+				if (v.live_cnt < min_live_cnt) {
+					min_live_cnt = v.live_cnt;
+					delete_key = d.Key;
+				}
 			}
-		}
 
-		if (delete_key != null)
-			m_values.Remove(delete_key);
+			if (delete_key != null)
+				m_values.Remove(delete_key);
+		}
 	}
 
 	/// <summary>
