@@ -7,7 +7,7 @@ using Xunit;
 using Type = brabevex.I2cApi.DotNet.TracerMessageType;
 using Conf = brabevex.I2cApi.DotNet.TracerMessageDataConfirmation;
 
-// Every Labview made here is closed: its worker is a foreground thread.
+// Every Labview made here is closed, which ends its worker thread.
 public class LabviewTests
 {
 	static object Field(object o, string name)
@@ -52,6 +52,8 @@ public class LabviewTests
 			LabviewException e = Assert.Throws<LabviewException>(() => lv.Open(brabevex.I2cApiLabview.BoardType.DUMMY, 1, "127.0.0.1", Board.GetSchedulerIpPort(), "", LptPort.OFF));
 			Assert.Equal("This I2C board does not have a Labview license.", e.Message);
 			Assert.False(lv.IsOpen);
+			// left unclosed, its worker would not keep the process alive
+			Assert.True(((System.Threading.Thread)Field(lv, "m_thread")).IsBackground);
 			// going on after the refusal reaches no board
 			Assert.Equal("The board is not open.", Assert.Throws<LabviewException>(() => lv.Master(0x50, false, true, new byte[] { 0x00, 0xAB }, false, 0, 0, 0)).Message);
 			Assert.Throws<LabviewException>(() => lv.Tracer(true));

@@ -44,9 +44,12 @@ namespace brabevex {
                 this.m_event_finished = new System.Threading.AutoResetEvent(false);
 
                 // The thread is started here and keeps waiting for requests until a Close request
-                // ends its loop, so each instance owns a running thread from construction on.
+                // ends its loop, so each instance owns a running thread from construction on. It
+                // runs in the background, so an instance that is never closed does not keep the
+                // process alive.
                 this.m_thread = new System.Threading.Thread(LabviewThreadMain);
                 this.m_thread.Name = "I2C.Labview Backend";
+                this.m_thread.IsBackground = true;
                 this.m_thread.Start();
             }
 

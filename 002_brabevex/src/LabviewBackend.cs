@@ -93,6 +93,10 @@ namespace brabevex {
             /// Safe to call repeatedly; after the first call m_board is null and nothing is done.
             /// </summary>
             public void Close() {
+                if (this.m_tracer_msgs != null) {
+                    this.m_tracer_msgs.Dispose();
+                    this.m_tracer_msgs = null;
+                }
                 if (this.m_board != null) {
                     this.m_board.Close();
                     this.m_board.Dispose();
@@ -256,6 +260,10 @@ namespace brabevex {
                     // position, so trace data from earlier sessions is dropped.
                     this.m_board.Tracer.Enabled = enabled;
 
+                    // the list of an earlier Tracer(true) is released before it is replaced
+                    if (this.m_tracer_msgs != null) {
+                        this.m_tracer_msgs.Dispose();
+                    }
                     if (enabled == true) {
                         this.m_tracer_msgs = new TracerMessageList();
                         // Parsed messages and the formatter are layered over the raw list, so they
@@ -264,9 +272,6 @@ namespace brabevex {
                         this.m_tracer_formatter = new FormattedTraceData(this.m_tracer_parsed_msgs, this.m_board.HardwareInfoOfOpenBoard);
                         this.m_tracer_pos = 0;
                     } else {
-                        if (this.m_tracer_msgs != null) {
-                            this.m_tracer_msgs.Dispose();
-                        }
                         this.m_tracer_msgs = null;
                         this.m_tracer_parsed_msgs = null;
                         this.m_tracer_formatter = null;
